@@ -4,8 +4,6 @@ namespace Eco.Model
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
-    using Common.Messaging;
-    using Data;
     using Eco.Model.Analysis;
     using Ionic.Zip;
     using log4net;
@@ -90,7 +88,7 @@ namespace Eco.Model
             IList<int> excludedWells = new List<int>();
             // First pass: clear the omit flag on every omitted well and record its index, so the
             // same wells can be omitted again after analysis.
-            for (var wellIndex = 0; wellIndex < Experiment.WELLS_COUNT; wellIndex++)
+            for (var wellIndex = 0; wellIndex < Experiment.MaxWells; wellIndex++)
             {
                 var zdWell = new Lorroza.Structs.zd_Well();
                 int res = DataInterface.zd_GetWell(_fileHandle, wellIndex, ref zdWell);
@@ -499,11 +497,11 @@ namespace Eco.Model
 
         private IList<Well> GetWells(Experiment experiment, IList<Assay> assays, IList<Sample> samples)
         {
-            // Always reads all WELLS_COUNT wells, defined or not, so Wells is indexed by well
+            // Always reads all MaxWells wells, defined or not, so Wells is indexed by well
             // position.
-            var wells = new List<Well>(Experiment.WELLS_COUNT);
+            var wells = new List<Well>(Experiment.MaxWells);
 
-            for (var wellIndex = 0; wellIndex < Experiment.WELLS_COUNT; ++wellIndex)
+            for (var wellIndex = 0; wellIndex < Experiment.MaxWells; ++wellIndex)
             {
                 var zdWell = new Lorroza.Structs.zd_Well();
                 var res = DataInterface.zd_GetWell(_fileHandle, wellIndex, ref zdWell);
@@ -732,7 +730,7 @@ namespace Eco.Model
             }
 
             var dataCount = 0;
-            for (var wellIndex = 0; wellIndex < Experiment.WELLS_COUNT; wellIndex++)
+            for (var wellIndex = 0; wellIndex < Experiment.MaxWells; wellIndex++)
             {
                 // Any fluorescence or fit-point result in any well makes the file count as having
                 // data.
@@ -810,11 +808,11 @@ namespace Eco.Model
         {
             // New arrays replace the ones read from the file, so any slot not filled afterwards
             // stays -1 and the standard-quantity indexes are always -1.
-            zdWell.m_psaAmpliconId = new int[Experiment.WELL_SLOTS_COUNT];
-            zdWell.m_psaAmpliconType = new int[Experiment.WELL_SLOTS_COUNT];
-            zdWell.m_psaStdQuantityIndex = new int[Experiment.WELL_SLOTS_COUNT];
+            zdWell.m_psaAmpliconId = new int[Well.MaxWellSlots];
+            zdWell.m_psaAmpliconType = new int[Well.MaxWellSlots];
+            zdWell.m_psaStdQuantityIndex = new int[Well.MaxWellSlots];
 
-            for (var j = 0; j < Experiment.WELL_SLOTS_COUNT; ++j)
+            for (var j = 0; j < Well.MaxWellSlots; ++j)
             {
                 zdWell.m_psaAmpliconType.SetValue(-1, j);
                 zdWell.m_psaStdQuantityIndex.SetValue(-1, j);

@@ -5,10 +5,9 @@ using System.Linq;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
-using Eco.PlateLayoutTemplate;
+using PlateLayoutTemplate;
 using Eco.Common;
 using Lorroza.Structs;
-using Lorroza.Structs.Marshal;
 using Lorroza.Enumerations;
 
 namespace Eco.Model

@@ -34,7 +34,7 @@ namespace Eco.Model
 
         public override ExperimentType Type
         {
-            get { return ExperimentType.Genotyping; }
+            get { return PlateLayoutTemplate.ExperimentType.Genotyping; }
         }
 
         /// <summary>

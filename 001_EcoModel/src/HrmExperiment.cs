@@ -20,7 +20,7 @@ namespace Eco.Model
         {
         }
 
-        public override ExperimentType Type { get { return ExperimentType.Hrm; } }
+        public override ExperimentType Type { get { return PlateLayoutTemplate.ExperimentType.HRM; } }
 
         /// <summary>
         /// Fixed index into the Tm peak list for HRM experiments; the base class decides how the

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eco.Common;
-using Eco.Model.Extensions;
-using Eco.Model.Invariants;
 using Eco.Model.Messages;
 using GalaSoft.MvvmLight.Messaging;
 using Lorroza.Enumerations;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Eco.Common.Descriptors;
 using PlateLayoutTemplate;
 
 namespace Eco.Model
@@ -28,7 +27,7 @@ namespace Eco.Model
 
         public override ExperimentType Type
         {
-            get { return ExperimentType.Rq; }
+            get { return PlateLayoutTemplate.ExperimentType.RQ; }
         }
 
         public override int TmPeakListIdx

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Eco.Common;
-using Eco.PlateLayoutTemplate;
+using PlateLayoutTemplate;
 using Lorroza.Enumerations;
 
 namespace Eco.Model
@@ -30,7 +30,7 @@ namespace Eco.Model
         }
         public override ExperimentType Type
         {
-            get { return ExperimentType.TypeStandardCurve; }
+            get { return PlateLayoutTemplate.ExperimentType.StdCurve; }
         }
 
         /// <summary>

@@ -6,9 +6,7 @@ using System.Linq;
 using Eco.Common;
 using Eco.Model.Analysis;
 using Eco.Model.AnalysisSettings;
-using Eco.Model.Clipboard;
 using Eco.Model.Export;
-using Eco.Model.ExtensionMethods;
 using Eco.Model.Messages;
 using Eco.Model.Properties;
 using GalaSoft.MvvmLight.Messaging;
@@ -652,7 +650,7 @@ namespace Eco.Model
         {
             var analysisValidator = new AnalysisValidator(this);
 
-            if (analysisValidator.Message.Type != AnalysisValidatorMessageType.Analyzable)
+            if (analysisValidator.Message.Type != AnalysisValidatorMessage.AnalysisValidationType.MetAllConditions)
             {
                 return analysisValidator.Message;
             }

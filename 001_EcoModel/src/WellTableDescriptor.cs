@@ -26,7 +26,7 @@ namespace Eco.Model
             var wellTable = new WellTableDescriptor();
             int columns = 3;
             Array columnDescriptorCache = null;
-            Lorroza.DataInterface.zd_GetWellTableResult(fileHandle, -1, -1, ref columns, ref columnDescriptorCache, ref wellTable._data);
+            DataInterface.zd_GetWellTableResult(fileHandle, -1, -1, ref columns, ref columnDescriptorCache, ref wellTable._data);
             wellTable.ColumnDescriptors = CreateColumnDescriptorDictionary(columnDescriptorCache);
             return wellTable;
         }

@@ -19,6 +19,10 @@ namespace PlateLayoutTemplate
         [EnumStringAttribute("High Resolution Melt")]
         HRM = 2,
         [EnumStringAttribute("Genotyping")]
-        GT = 3,
+        Genotyping = 3,
+        /// <summary>
+        /// No experiment type; no run has it.
+        /// </summary>
+        Empty = 4,
     }
 }

@@ -82,7 +82,7 @@ namespace PlateLayoutTemplate
             var txt = new List<string>() { PlateType.ToEnumCsvRow() };
 
             // Genotyping files carry markers in place of assays; the other list is not written.
-            txt.AddRange(PlateType != ExperimentType.GT ? Assays.ToCsvRows(PlateType) : Markers.ToCsvRows(PlateType));
+            txt.AddRange(PlateType != ExperimentType.Genotyping ? Assays.ToCsvRows(PlateType) : Markers.ToCsvRows(PlateType));
 
             txt.AddRange(Samples.ToCsvRows(PlateType));
 
@@ -143,7 +143,7 @@ namespace PlateLayoutTemplate
 
                     // Sections are read in file order inside the initializer; the reader's
                     // position depends on this order.
-                    PlateTemplate plateTemplate = expType == ExperimentType.GT
+                    PlateTemplate plateTemplate = expType == ExperimentType.Genotyping
                                                       ? new PlateTemplate
                                                             {
                                                                 PlateType = expType,
@@ -186,7 +186,7 @@ namespace PlateLayoutTemplate
             get
             {
                 // Only High Resolution Melt and Genotyping experiments specify control types.
-                return PlateType == ExperimentType.HRM || PlateType == ExperimentType.GT;
+                return PlateType == ExperimentType.HRM || PlateType == ExperimentType.Genotyping;
             }
         }
     }

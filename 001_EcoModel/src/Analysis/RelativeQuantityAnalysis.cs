@@ -384,8 +384,8 @@ namespace Eco.Model.Analysis
             _technicalReplicates = new List<TechnicalReplicate>();
 
             Well.Plexity plexity = AnalysisSource.AnalysisSetting.RqSetting.IsSingleplexMethod
-                                       ? Well.Plexity.Singleplex
-                                       : Well.Plexity.Multiplex;
+                                       ? Well.Plexity.Single
+                                       : Well.Plexity.Multi;
             // Plexity follows the RQ setting; only filtered rows form replicates, while Cq
             // analysis used all rows.
             _allTechnicalReplicates = TechnicalReplicate.ExtractReplicates(AnalysisSource.GetFilteredWellRows(),

@@ -3,7 +3,6 @@ namespace Eco.Model.Analysis
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Utility;
 
     /// <summary>
     /// Used by Curve fit method to calculate standard curve

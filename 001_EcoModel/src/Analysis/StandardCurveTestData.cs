@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Eco.Model.AnalysisSettings;
-using Eco.Model.Calculation;
 
 namespace Eco.Model.Analysis
 {

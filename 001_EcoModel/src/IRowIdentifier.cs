@@ -1,0 +1,10 @@
+namespace Eco.Model
+{
+    /// <summary>
+    /// Hands out row ids: every read of RowId gives the next one.
+    /// </summary>
+    public interface IRowIdentifier
+    {
+        int RowId { get; }
+    }
+}

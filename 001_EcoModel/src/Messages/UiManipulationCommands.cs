@@ -1,0 +1,9 @@
+namespace Eco.Model.Messages
+{
+    /// <summary>
+    /// Commands carried by <see cref="GraphUiManipulation"/>.
+    /// </summary>
+    public enum UiManipulationCommands
+    {
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for the commercial chart renderer Gigasoft ProEssentials: only the members this program calls.
+// It keeps the values set and draws nothing more than a plain control.
+namespace Gigasoft.ProEssentials
+{
+    public class PeFont
+    {
+        public int LineAnnotationTextSize { get; set; }
+    }
+}
