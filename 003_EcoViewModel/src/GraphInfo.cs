@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Eco.Common;
 using Eco.Model;
-using Eco.PlateLayoutTemplate;
 
 namespace Eco.ViewModel
 {

@@ -1,0 +1,12 @@
+namespace Eco.Common
+{
+    /// <summary>
+    /// The buttons of a message.
+    /// </summary>
+    public enum DialogButton
+    {
+        OK,
+        YesNo,
+        YesNoCancel
+    }
+}
