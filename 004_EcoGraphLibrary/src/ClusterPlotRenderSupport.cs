@@ -76,7 +76,7 @@ namespace EcoGraphLibrary
             _parent = graph;
             // Only Y follows the log setting; X always stays linear.
             Pesgo.PeGrid.Configure.XAxisScaleControl = ScaleControl.Linear; 
-            IsLog = graph != null && graph.GraphInfo != null && graph.GraphInfo.ScaleSystem == GraphInfo.GraphScaleSystem.Log;
+            IsLog = graph != null && graph.GraphInfo != null && graph.GraphInfo.ScaleSystem == GraphInfo.GraphScaleSystem.Log10;
             EcoGraph.UpdateNullDataSettings(IsLog, Pesgo);
             // Any GraphUiManipulation message resets the chart, whatever it contains.
             Messenger.Default.Register<GraphUiManipulation>(this, OnUiCommand);
@@ -87,7 +87,7 @@ namespace EcoGraphLibrary
         {
             GraphHelper.UpdatePesgoAnnotation(_parent, obj);
             var raw = obj.PlotableItem;
-            IsLog = (obj.ScaleSystem == GraphInfo.GraphScaleSystem.Log);
+            IsLog = (obj.ScaleSystem == GraphInfo.GraphScaleSystem.Log10);
             EcoGraph.UpdateNullDataSettings(IsLog, Pesgo);
             Pesgo.PeGrid.Configure.YAxisScaleControl = IsLog ? ScaleControl.Log : ScaleControl.Linear;
             // The scale settings above are applied even when there is nothing to plot.

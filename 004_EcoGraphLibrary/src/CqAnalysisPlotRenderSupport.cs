@@ -52,7 +52,7 @@ namespace EcoGraphLibrary
             GraphHelper.UpdatePesgoAnnotation(_parent, obj);
             // The log flag applies only to the null-data settings. The Y axis is always linear
             // here, and the quantity (X) axis is log.
-            IsLog = obj.ScaleSystem == GraphInfo.GraphScaleSystem.Log;
+            IsLog = obj.ScaleSystem == GraphInfo.GraphScaleSystem.Log10;
             Pesgo.PeGrid.Configure.YAxisScaleControl = ScaleControl.Linear;
 
             var sca = obj.PlotableItem as IEnumerable<StandardCurveAnalysis>;

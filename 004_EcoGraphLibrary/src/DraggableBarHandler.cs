@@ -108,7 +108,7 @@ namespace EcoGraphLibrary
             // PCR baseline graph show no stale thresholds.
             Pesgo.PeAnnotation.Line.YAxis.Clear();
 
-            if (Settings == null || _graph == null || _graph.GraphInfo == null || !Settings.Study.HasPcrStage || _graph.GraphInfo.Type != GraphInfo.GraphType.PcrBaseline)
+            if (Settings == null || _graph == null || _graph.GraphInfo == null || !Settings.Study.HasPcrStage || _graph.GraphInfo.Type != GraphInfo.GraphType.AmplificationPlotDeltaR)
             {
                 return;
             }
@@ -241,8 +241,8 @@ namespace EcoGraphLibrary
 
         private void ThresholdClicked(object sender, GraphAnnotHotSpotEventArgs e)
         {
-            if (_graph.GraphInfo.Type == GraphInfo.GraphType.AmplificationPlot ||
-                _graph.GraphInfo.Type == GraphInfo.GraphType.PcrBaseline)
+            if (_graph.GraphInfo.Type == GraphInfo.GraphType.AmplificationPlotDeltaR ||
+                _graph.GraphInfo.Type == GraphInfo.GraphType.AmplificationPlotDeltaR)
             {
                 _thresholdindexBeingDragged = e.AnnotationIndex;
             }
@@ -250,8 +250,8 @@ namespace EcoGraphLibrary
 
         private void BaselineClicked(object sender, GraphAnnotHotSpotEventArgs e)
         {
-            if (_graph.GraphInfo.Type == GraphInfo.GraphType.AmplificationPlot ||
-                _graph.GraphInfo.Type == GraphInfo.GraphType.PcrBaseline)
+            if (_graph.GraphInfo.Type == GraphInfo.GraphType.AmplificationPlotDeltaR ||
+                _graph.GraphInfo.Type == GraphInfo.GraphType.AmplificationPlotDeltaR)
             {
                 _baselineindexBeingDragged = e.AnnotationIndex;
             }
@@ -260,8 +260,8 @@ namespace EcoGraphLibrary
         private void MouseUp(object sender, MouseEventArgs e)
         {
             if (_graph == null || _graph.GraphInfo == null
-                || (_graph.GraphInfo.Type != GraphInfo.GraphType.AmplificationPlot
-                && _graph.GraphInfo.Type != GraphInfo.GraphType.PcrBaseline))
+                || (_graph.GraphInfo.Type != GraphInfo.GraphType.AmplificationPlotDeltaR
+                && _graph.GraphInfo.Type != GraphInfo.GraphType.AmplificationPlotDeltaR))
             {
                 return;
             }
@@ -286,8 +286,8 @@ namespace EcoGraphLibrary
                 return;
             }
 
-            if (_graph.GraphInfo.Type != GraphInfo.GraphType.AmplificationPlot &&
-                _graph.GraphInfo.Type != GraphInfo.GraphType.PcrBaseline)
+            if (_graph.GraphInfo.Type != GraphInfo.GraphType.AmplificationPlotDeltaR &&
+                _graph.GraphInfo.Type != GraphInfo.GraphType.AmplificationPlotDeltaR)
             {
                 return;
             }

@@ -219,8 +219,8 @@ namespace EcoGraphLibrary
             // The annotation lists are cleared before this check, so a graph that is not a melt
             // curve or HRM derivative ends up showing no regions at all.
             var shouldDraw = this.Settings != null && this._graph != null && this._graph.GraphInfo != null
-                             && (this._graph.GraphInfo.Type == GraphInfo.GraphType.Curve
-                                 || this._graph.GraphInfo.Type == GraphInfo.GraphType.HrmDerivative);
+                             && (this._graph.GraphInfo.Type == GraphInfo.GraphType.ComponentMeltData
+                                 || this._graph.GraphInfo.Type == GraphInfo.GraphType.MeltData);
 
             if (!shouldDraw)
             {
@@ -279,8 +279,8 @@ namespace EcoGraphLibrary
 
         private void CursorClicked(object sender, GraphAnnotHotSpotEventArgs e)
         {
-            if (this._graph.GraphInfo.Type == GraphInfo.GraphType.Curve
-                || this._graph.GraphInfo.Type == GraphInfo.GraphType.HrmDerivative)
+            if (this._graph.GraphInfo.Type == GraphInfo.GraphType.ComponentMeltData
+                || this._graph.GraphInfo.Type == GraphInfo.GraphType.MeltData)
             {
                 this._cursorIndexBeingDragged = e.AnnotationIndex;
             }
@@ -298,8 +298,8 @@ namespace EcoGraphLibrary
         private void MouseDown(object sender, MouseEventArgs e)
         {
             if (this._graph == null || this._graph.GraphInfo == null
-                || (this._graph.GraphInfo.Type != GraphInfo.GraphType.Curve
-                    && this._graph.GraphInfo.Type != GraphInfo.GraphType.HrmDerivative))
+                || (this._graph.GraphInfo.Type != GraphInfo.GraphType.ComponentMeltData
+                    && this._graph.GraphInfo.Type != GraphInfo.GraphType.MeltData))
             {
                 return;
             }
@@ -342,8 +342,8 @@ namespace EcoGraphLibrary
             }
 
             if (this._graph == null || this._graph.GraphInfo == null
-                || (this._graph.GraphInfo.Type != GraphInfo.GraphType.Curve
-                    && this._graph.GraphInfo.Type != GraphInfo.GraphType.HrmDerivative))
+                || (this._graph.GraphInfo.Type != GraphInfo.GraphType.ComponentMeltData
+                    && this._graph.GraphInfo.Type != GraphInfo.GraphType.MeltData))
             {
                 return;
             }
@@ -369,8 +369,8 @@ namespace EcoGraphLibrary
             }
 
             if (this._graph == null || this._graph.GraphInfo == null
-                || (this._graph.GraphInfo.Type != GraphInfo.GraphType.Curve
-                    && this._graph.GraphInfo.Type != GraphInfo.GraphType.HrmDerivative))
+                || (this._graph.GraphInfo.Type != GraphInfo.GraphType.ComponentMeltData
+                    && this._graph.GraphInfo.Type != GraphInfo.GraphType.MeltData))
             {
                 return;
             }

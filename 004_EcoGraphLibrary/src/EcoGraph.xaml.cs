@@ -8,7 +8,6 @@ using Eco.Model;
 using Eco.Model.AnalysisSettings;
 using Eco.Model.Messages;
 using MouseEventArgs = System.Windows.Forms.MouseEventArgs;
-using Eco.Services;
 using GalaSoft.MvvmLight.Messaging;
 using Gigasoft.ProEssentials;
 using Gigasoft.ProEssentials.Enums;
@@ -343,16 +342,16 @@ namespace EcoGraphLibrary
             // OnGraphInfoChanged, which draws the graph again.
             if (GraphInfo == null || GraphInfo.Type != info.Type)
                 GraphInfo = info;
-            IsLog = info.ScaleSystem == GraphInfo.GraphScaleSystem.Log;
+            IsLog = info.ScaleSystem == GraphInfo.GraphScaleSystem.Log10;
             GraphHelper.ShowPesgo(this);
             UpdateNullDataSettings(IsLog, Pesgo);
             RenderSupport = new LinePlotRenderSupport(this);
             RenderSupport.Render(info);
-            if (info.Type == GraphInfo.GraphType.AmplificationPlot)
+            if (info.Type == GraphInfo.GraphType.AmplificationPlotDeltaR)
             {
                 DragHandler.Render(AnalysisSetting);
             }
-            if (info.Type == GraphInfo.GraphType.DissociationMeltCurveOrRn || info.Type == GraphInfo.GraphType.AmplificationCurveOrRn)
+            if (info.Type == GraphInfo.GraphType.ComponentMeltData || info.Type == GraphInfo.GraphType.AmplificationPlotR)
             { 
                 RegionsHandler.Render(AnalysisSetting);
             }
@@ -363,7 +362,7 @@ namespace EcoGraphLibrary
         {
             if (GraphInfo == null || GraphInfo.Type != info.Type)
                 GraphInfo = info;
-            IsLog = info.ScaleSystem == GraphInfo.GraphScaleSystem.Log;
+            IsLog = info.ScaleSystem == GraphInfo.GraphScaleSystem.Log10;
             GraphHelper.ShowPesgo(this);
             UpdateNullDataSettings(IsLog, Pesgo);
             RenderSupport = new ClusterPlotRenderSupport(this);

@@ -79,7 +79,7 @@ namespace EcoGraphLibrary
                 {
                     // Lasso selection never starts on melt-curve graphs, so the mouse is left free
                     // there for dragging regions.
-                    if (_parent.GraphInfo.Type == GraphInfo.GraphType.Curve)
+                    if (_parent.GraphInfo.Type == GraphInfo.GraphType.ComponentMeltData)
                     {
                         return;
                     }

@@ -70,7 +70,7 @@ namespace EcoGraphLibrary
             GraphHelper.CleanPego(_parent);
             GraphHelper.UpdatePegoAnnotation(_parent, obj);
 
-            IsLogScale = (obj.ScaleSystem == GraphInfo.GraphScaleSystem.LOG); // <-- Allows us to move that redundant logic somewhere else
+            IsLogScale = (obj.ScaleSystem == GraphInfo.GraphScaleSystem.Log10); // <-- Allows us to move that redundant logic somewhere else
 
             Pego.PeGrid.Configure.YAxisScaleControl = IsLogScale ? ScaleControl.Log : ScaleControl.Normal;
             Pego.PeGrid.Configure.ManualScaleControlY = ManualScaleControl.MinMax;
@@ -80,7 +80,7 @@ namespace EcoGraphLibrary
             EcoGraph.UpdateNullDataSettings(IsLogScale, _parent.Pesgo);
 
             // Render can get called a second time if the user clicks a sample
-            if (obj.Type == GraphInfo.GraphType.TargetQuantification)
+            if (obj.Type == GraphInfo.GraphType.RqAssay)
             {
                 PlotRqVsAssay();
             }
