@@ -261,6 +261,7 @@ namespace Eco.ViewModel
             this.PlateViewModel = new PlateViewModel(this);
 
             this.PlateTemplateViewModel = new PlateTemplateViewModel(this);
+            this.SelectedExperimentNames = new List<string>();
 
             this.DialogService = dialogService;
 

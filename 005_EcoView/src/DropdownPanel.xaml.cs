@@ -12,7 +12,6 @@ namespace Eco.View
 
 	using GalaSoft.MvvmLight.Messaging;
 	using System.Windows.Markup;
-	using Eco.Model.Rq;
 	using Eco.Model.Analysis;
 
 	/// <summary>

@@ -16,16 +16,14 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Interop;
 using Eco.Model;
 using Eco.Model.Analysis;
 using Eco.ViewModel;
-using Eco.PlateLayoutTemplate;
 using Eco.View.Dialogs;
 using Eco.View.PlateLayoutDialogs;
 using Eco.View.ViewModel;
 using EcoGraphLibrary;
-using Eco.ViewModel.GraphInfo;
+using static Eco.ViewModel.GraphInfo;
 using Microsoft.Win32.SafeHandles;
 using Eco.ExportViewModel;
 using Eco.ExportViewModel.Properties;
@@ -1017,7 +1015,7 @@ namespace Eco.View
             if (mainViewModel.Study.IsStdCurve)
             {
                 mainViewModel.IsLassoButtonEnabled = false;
-                mainViewModel.GraphViewModel.SetCurrentGraphType(GraphType.StandardCurveSample);
+                mainViewModel.GraphViewModel.SetCurrentGraphType(GraphType.Result);
             }
             else if (mainViewModel.Study.IsRq)
             {
@@ -1036,7 +1034,7 @@ namespace Eco.View
             }
             else
             {
-                mainViewModel.GraphViewModel.SetCurrentGraphType(GraphType.AmplificationPlot);
+                mainViewModel.GraphViewModel.SetCurrentGraphType(GraphType.AmplificationPlotDeltaR);
             }
         }
 
@@ -1666,10 +1664,10 @@ namespace Eco.View
             UpdateCalculations(mainViewModel);
 
             var exportOptions = GetExportOptions(mainViewModel);
-            // Image export always includes amplification data and uses the global export type,
+            // Image export always includes amplification data and uses the image export type,
             // whatever the saved preferences say.
             exportOptions.IncludeAmpData = true;
-            exportOptions.ExportType = EnumExportType.Global;
+            exportOptions.ExportType = EnumExportType.Export_Image;
             exportOptions.ExportDirectory = exportDirectory;
             exportOptions.ExportFileName = exportFileName;
             var exporter = new ExportViewModel.ExportViewModel(mainViewModel);

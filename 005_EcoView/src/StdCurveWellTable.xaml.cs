@@ -10,7 +10,7 @@ namespace Eco.View
     /// <summary>
     ///     Interaction logic for StdCurveWellTable.xaml
     /// </summary>
-    public partial class StdCurveWellTable : IWellTable
+    public partial class StdCurveWellTable : WellTableBase
     {
         private bool _emptyColumnsRemoved;
 

@@ -24,6 +24,7 @@ namespace Eco.View
 		public static RoutedCommand HelpSupportCmd = new RoutedCommand( "HelpSupport", typeof( MainWindow ));
 		public static RoutedCommand HelpAboutCmd = new RoutedCommand( "HelpAbout", typeof( MainWindow ));
 		public static RoutedCommand HelpEcoStudyCmd = new RoutedCommand( "HelpEcoStudy", typeof( MainWindow ));
+		public static RoutedCommand CloseAppCmd = new RoutedCommand( "CloseApp", typeof( MainWindow ));
 		public static RoutedCommand AddFileCmd = new RoutedCommand( "AddFile", typeof( MainWindow ));
 		public static RoutedCommand RemoveFileCmd = new RoutedCommand( "RemoveFile", typeof( MainWindow ));
 		public static RoutedCommand RemovePlateFileCmd = new RoutedCommand( "RemovePlateFile", typeof( PlateLayout ));

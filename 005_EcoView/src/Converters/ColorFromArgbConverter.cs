@@ -14,7 +14,7 @@ namespace Eco.View.Converters
         {
             if (value is int)
             {
-                Color color = Common.VisualUtility.GetColorFromArgb((int)value);
+                Color color = Eco.Common.VisualUtility.GetColorFromArgb((int)value);
                 // Any non-null parameter switches from returning the colour itself to returning a
                 // text colour that contrasts with it.
                 if(parameter != null)

@@ -9,8 +9,6 @@ using Eco.Model;
 using Eco.View.Dialogs;
 using Microsoft.Windows.Controls;
 using System.Linq;
-using Eco.ViewModel.PlateLayout;
-using Eco.ViewModel.ExperimentDesign;
 
 namespace Eco.View.PlateLayoutDialogs
 {

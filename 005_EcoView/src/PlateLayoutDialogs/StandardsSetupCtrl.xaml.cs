@@ -9,8 +9,6 @@ using System.Windows.Data;
 using System.Windows.Input;
 using Eco.Model;
 using Eco.Model.Messages;
-using Eco.Model.Utility;
-using Eco.View.Behaviors.PlateLayoutBehaviors;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Eco.ViewModel;

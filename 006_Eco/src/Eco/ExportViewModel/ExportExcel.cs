@@ -289,7 +289,7 @@ namespace Eco.ExportViewModel
 				AnalysisValidator analysisValidator = new AnalysisValidator(_study);
 				// A validator warning or a negative efficiency blanks the four statistics as "N/A"
 				// instead of writing computed values.
-				if (analysisValidator.Message.Type == AnalysisValidatorMessage.AnalysisValidationType.Warning || item.StandardCurve.Efficiency < 0.0)
+				if (analysisValidator.Message.Type == AnalysisValidatorMessage.AnalysisValidationType.CanContinue || item.StandardCurve.Efficiency < 0.0)
 				{
 					WriteCellDouble(stream, double.NaN);
 					WriteCellDouble(stream, double.NaN);
