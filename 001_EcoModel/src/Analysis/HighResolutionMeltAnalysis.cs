@@ -105,7 +105,7 @@ namespace Eco.Model.Analysis
             // This assumes component temperatures are spaced 0.1 degrees apart, so the offset
             // times 10 gives an index. For example, a pre-melt start of 70.5 with a minimum tick
             // of 65.0 gives index 55.
-            var componentMeltStartIndex = (int) ((assay.HrmSetting.PreMeltStart - analysisSource.WellRows.First()
+            var componentMeltStartIndex = (int) Math.Round((assay.HrmSetting.PreMeltStart - analysisSource.WellRows.First()
                                                                                                  .ComponentPcrMeltData.Xticks.Min())*10);
 
             var leftNormInterval = new NormalizationInterval(meltCurveTemperature, assay.HrmSetting.PreMeltStart,

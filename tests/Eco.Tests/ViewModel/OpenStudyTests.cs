@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+using System.Linq;
+using Eco.Model;
+using Eco.Model.Analysis;
+using Eco.ViewModel;
+using Xunit;
+
+namespace Eco.Tests.ViewModel
+{
+    /// <summary>
+    /// Opening a study through the view models: the analysis of its type and the graph of its curves.
+    /// </summary>
+    [Collection(ViewModelCollection.Name)]
+    public class OpenStudyTests : ViewModelTestBase
+    {
+        [Fact]
+        public void OpenedStdCurveStudyIsAnalyzedAndItsCurvesAreGraphed()
+        {
+            Open(TestStudies.StdCurve());
+            Main.GraphViewModel.SetAmplificationPlotAndGraphType();
+
+            var analysis = Assert.IsAssignableFrom<IEnumerable<StandardCurveAnalysis>>(Main.Study.Analysis).Single();
+            Assert.Equal("GAPDH", analysis.Setting.Name);
+            Assert.Equal(3, analysis.StandardCurve.Count);
+            Assert.Same(Main.Study.AllExperiments[0], Main.PlateViewModel.CurrentSelectedExperiment);
+            Assert.Equal(GraphInfo.GraphType.AmplificationPlotDeltaR, Main.GraphViewModel.GraphInfo.Type);
+            var curves = Assert.IsAssignableFrom<IEnumerable<RowData>>(Main.GraphViewModel.GraphInfo.PlotableItem);
+            Assert.Equal(4, curves.Count());
+            Assert.Empty(Dialogs.Messages);
+        }
+    }
+}
