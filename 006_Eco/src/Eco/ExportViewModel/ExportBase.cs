@@ -175,6 +175,14 @@ namespace Eco.ExportViewModel
         public abstract string Export(IDialogService dialogService, bool launchViewerProcess = true);
 
         /// <summary>
+        /// False for an empty study, and (after telling the user) when the export folder does not exist.
+        /// </summary>
+        protected bool CanExport(IDialogService dialogService)
+        {
+            return !_study.IsEmpty && ValidateExportPath(dialogService);
+        }
+
+        /// <summary>
         /// False, after telling the user, when the export folder does not exist. Without a dialog
         /// service the export goes to the temporary folder, so there is nothing to check.
         /// </summary>

@@ -41,12 +41,7 @@ namespace Eco.ExportViewModel
         /// </summary>
         public override string Export(IDialogService dialogService, bool launchViewerProcess = true)
         {
-            if (_study.IsEmpty)
-            {
-                return string.Empty;
-            }
-
-            if (!ValidateExportPath(dialogService))
+            if (!CanExport(dialogService))
             {
                 return string.Empty;
             }
