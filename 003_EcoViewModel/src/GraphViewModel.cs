@@ -233,17 +233,7 @@ namespace Eco.ViewModel
             var info = new GraphInfo(_currentGraphType, study != null && study.HasRoxNormalization);
             if (study != null && !study.IsEmpty && _currentGraphType != GraphInfo.GraphType.Blank)
             {
-                if (_currentGraphType != GraphInfo.GraphType.Result
-                    && _currentGraphType != GraphInfo.GraphType.RqSample
-                    && _currentGraphType != GraphInfo.GraphType.RqAssay)
-                {
-                    info.ScaleSystem = IsScalable(_currentGraphType) ? CurrentScaleSelection : GraphInfo.GraphScaleSystem.Linear;
-                }
-                else
-                {
-                    info.ScaleSystem = _currentGraphType == GraphInfo.GraphType.Result ? GraphInfo.GraphScaleSystem.Linear : CurrentScaleSelection;
-                }
-
+                info.ScaleSystem = IsScalable(_currentGraphType) ? CurrentScaleSelection : GraphInfo.GraphScaleSystem.Linear;
                 info.PlotableItem = GetPlotableItem(study, _currentGraphType);
                 if (_currentGraphType == GraphInfo.GraphType.ClusterPlot)
                 {
@@ -275,9 +265,13 @@ namespace Eco.ViewModel
             Update();
         }
 
+        /// <summary>
+        /// The graphs whose "Graph type" combo chooses a linear or logarithmic Y axis.
+        /// </summary>
         private static bool IsScalable(GraphInfo.GraphType graphType)
         {
-            return graphType == GraphInfo.GraphType.AmplificationPlotR || graphType == GraphInfo.GraphType.AmplificationPlotDeltaR;
+            return graphType == GraphInfo.GraphType.AmplificationPlotR || graphType == GraphInfo.GraphType.AmplificationPlotDeltaR
+                   || graphType == GraphInfo.GraphType.RqSample || graphType == GraphInfo.GraphType.RqAssay;
         }
 
         private object GetPlotableItem(Study study, GraphInfo.GraphType graphType)
