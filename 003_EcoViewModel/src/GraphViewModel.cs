@@ -47,7 +47,8 @@ namespace Eco.ViewModel
         #region Events
 
         /// <summary>
-        /// Raised when the graph's selection of rows changes (lasso, or <see cref="SelectRows"/>).
+        /// Raised when rows are selected on the graph (<see cref="SelectedRows"/> set through its binding), so that
+        /// the well tables follow; not for <see cref="SelectRows"/>.
         /// </summary>
         public event EventHandler<RowsChangedEventArgs> RowSelectionChanged;
 
@@ -91,6 +92,7 @@ namespace Eco.ViewModel
             {
                 _currentColorSelection = value;
                 RaisePropertyChanged(() => CurrentColorSelection);
+                Update();
             }
         }
 
@@ -163,14 +165,15 @@ namespace Eco.ViewModel
         #region Methods
 
         /// <summary>
-        /// Selects the rows of these well slot ids on the graph (from the well table).
+        /// Selects the rows of these well slot ids on the graph (from the well table); raises no RowSelectionChanged.
         /// </summary>
         public void SelectRows(ObservableCollection<int> wellSlotIds)
         {
             SelectionChanging = true;
             try
             {
-                SelectedRows = wellSlotIds;
+                _selectedRows = wellSlotIds ?? new ObservableCollection<int>();
+                RaisePropertyChanged(() => SelectedRows);
             }
             finally
             {

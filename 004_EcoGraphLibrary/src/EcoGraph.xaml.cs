@@ -351,7 +351,7 @@ namespace EcoGraphLibrary
             {
                 DragHandler.Render(AnalysisSetting);
             }
-            if (info.Type == GraphInfo.GraphType.ComponentMeltData || info.Type == GraphInfo.GraphType.AmplificationPlotR)
+            if (info.Type == GraphInfo.GraphType.ComponentMeltData || info.Type == GraphInfo.GraphType.MeltData)
             { 
                 RegionsHandler.Render(AnalysisSetting);
             }

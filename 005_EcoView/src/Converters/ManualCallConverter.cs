@@ -60,8 +60,8 @@ namespace Eco.View.Converters
                 mw.DoManualCall(null, (value as AssayRole).Name);
             }
 
-            // Both sources receive null, so the selection and view model bindings are not written
-            // back to.
+            // The two inner bindings are OneWay, so these nulls are not written back to the selection
+            // or the view model.
             return new List<object> { null, null }.ToArray();
         }
     }

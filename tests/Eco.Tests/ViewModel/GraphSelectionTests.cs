@@ -13,29 +13,35 @@ namespace Eco.Tests.ViewModel
     public class GraphSelectionTests : ViewModelTestBase
     {
         [Fact]
-        public void RowsSelectedInTheTableAreTheGraphsSelectionAndTheHighlightIsOneOfThem()
+        public void TableSelectionIsNotEchoedAndGraphSelectionIsRaisedOnce()
         {
             Open(TestStudies.StdCurve());
             var graph = Main.GraphViewModel;
             graph.SetAmplificationPlotAndGraphType();
             var ids = graph.ActiveRows.Select(row => row.Id).Take(2).ToList();
             var raised = new List<RowsChangedEventArgs>();
-            var changingWhileRaised = false;
-            graph.RowSelectionChanged += (sender, e) =>
+            var changed = new List<bool>();
+            graph.RowSelectionChanged += (sender, e) => raised.Add(e);
+            graph.PropertyChanged += (sender, e) =>
             {
-                raised.Add(e);
-                changingWhileRaised = GraphViewModel.SelectionChanging;
+                if (e.PropertyName == "SelectedRows")
+                {
+                    changed.Add(GraphViewModel.SelectionChanging);
+                }
             };
 
             graph.SelectRows(new ObservableCollection<int>(ids));
             graph.HighlightedRow = ids[1];
 
             Assert.Equal(ids, graph.SelectedRows);
-            Assert.Equal(ids, Assert.Single(raised).Rows);
-            Assert.True(changingWhileRaised);
+            Assert.Empty(raised);
+            Assert.True(Assert.Single(changed));
             Assert.False(GraphViewModel.SelectionChanging);
-            Assert.Contains(graph.HighlightedRow, graph.SelectedRows);
             Assert.Equal(ids[1], graph.GetWellRowByID(graph.HighlightedRow).WellSlot.Id);
+
+            graph.SelectedRows = new ObservableCollection<int>(ids.Take(1));
+
+            Assert.Equal(ids.Take(1), Assert.Single(raised).Rows);
         }
     }
 }

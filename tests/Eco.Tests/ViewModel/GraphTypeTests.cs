@@ -42,6 +42,18 @@ namespace Eco.Tests.ViewModel
         }
 
         [Fact]
+        public void ColorByChoiceRecolorsTheCurvesAtOnce()
+        {
+            Open(TestStudies.StdCurve());
+            Main.GraphViewModel.SetAmplificationPlotAndGraphType();
+
+            Main.GraphViewModel.CurrentColorSelection = ColorBy.Sample;
+
+            Assert.Contains(Curves, curve => curve.Color != curve.WellSlot.Assay.Color);
+            Assert.All(Curves, curve => Assert.Equal(curve.WellSlot.Well.Sample.Color, curve.Color));
+        }
+
+        [Fact]
         public void RqStudyGivesRqBarsBySampleAndByAssay()
         {
             Open(TestStudies.Rq());
