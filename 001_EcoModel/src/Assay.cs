@@ -27,8 +27,7 @@ namespace Eco.Model
         /// <summary>
         /// Maps each reporter dye to an optical channel index; two assays conflict when their
         /// reporters share an index, so FAM and ChannelA collide, as do HEX with CalRed610 and Cy5
-        /// with CalRed640. A reporter missing from this table makes HasDyeConflict throw
-        /// KeyNotFoundException.
+        /// with CalRed640. Reporters not listed never conflict.
         /// </summary>
         static readonly Dictionary<enumReporter, int> DyeChannels = new Dictionary<enumReporter, int>
         {
@@ -736,9 +735,9 @@ namespace Eco.Model
 
         public bool HasDyeConflict(Assay obj)
         {
-            // Both reporters must be keys of DyeChannels or the lookup throws; obj must not be
-            // null.
-            return DyeChannels[this.Reporter] == DyeChannels[obj.Reporter];
+            // obj must not be null.
+            return DyeChannels.ContainsKey(this.Reporter) && DyeChannels.ContainsKey(obj.Reporter)
+                   && DyeChannels[this.Reporter] == DyeChannels[obj.Reporter];
         }
 
         public Marker Marker { get; set; }

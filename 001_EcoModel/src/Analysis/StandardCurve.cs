@@ -102,18 +102,18 @@ namespace Eco.Model.Analysis
             foreach (var point in _points)
             {
                 num += Math.Pow(point.Cq - k * Math.Log10(point.Quantity) - b, 2);
-                denomenator += Math.Pow(point.Quantity - quantitymean, 2);
+                denomenator += Math.Pow(Math.Log10(point.Quantity) - quantitymean, 2);
             }
 
             // With two points or fewer this factor is zero, and the division yields Infinity or
             // NaN.
-            denomenator = (_points.Count - 1) * (_points.Count - 2) * denomenator;
+            denomenator = (_points.Count - 2) * denomenator;
             return Math.Sqrt(num / denomenator);
         }
 
         private double CalculateQuantityMean()
         {
-            var totalquantity = _points.Sum(point => point.Quantity);
+            var totalquantity = _points.Sum(point => Math.Log10(point.Quantity));
 
             return totalquantity / _points.Count;
         }

@@ -394,15 +394,16 @@ namespace Eco.View.Dialogs
                 }
             }
 
-            // ValidateCq may report a problem either by returning a message or by throwing. Only a
-            // thrown exception is shown to the user. A returned message just fails validation
-            // without any message box.
+            // ValidateCq may report a problem either by returning a message or by throwing; either
+            // is shown to the user.
             try
             {
-                if (string.IsNullOrEmpty(assay.ValidateCq()))
+                var message = assay.ValidateCq();
+                if (string.IsNullOrEmpty(message))
                 {
                     return true;
                 }
+                MessageBox.Show(message, "Analysis Settings Error", MessageBoxButton.OK, MessageBoxImage.Error);
             }
             catch (Exception ex)
             {

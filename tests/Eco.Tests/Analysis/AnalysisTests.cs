@@ -50,12 +50,14 @@ namespace Eco.Tests.Analysis
             var file = NewFile("StdCurveExperiment");
             file.Sample("S1").Target("GAPDH", "FAM");
             var run = file.Run("Plate");
-            // Standards 1e5..1e2 copies one dilution (log2 10 cycles) apart; the unknown holds 10^3.5.
+            // Standards 1e5..1e2 copies one dilution (log2 10 cycles) apart, off the line by +-0.05 cycles (which
+            // leaves the fit as it is); the unknown holds 10^3.5.
+            var offsets = new[] { 0.05, -0.05, -0.05, 0.05, 0 };
             for (var well = 0; well < 5; well++)
             {
                 var log = well < 4 ? 5.0 - well : 3.5;
                 file.Well("Plate", well, "S1", well < 4 ? "Standard" : "Unknown", well < 4 ? Math.Pow(10, log) : (double?)null, null, "GAPDH");
-                run.AddAmplification(well, enumReporter.FAM, file.Amplification(14 + (5 - log) * Log2Of10));
+                run.AddAmplification(well, enumReporter.FAM, file.Amplification(14 + (5 - log) * Log2Of10 + offsets[well]));
             }
             var study = Study.Open(file.Write());
             var assay = study.Assays.Single();
@@ -78,6 +80,12 @@ namespace Eco.Tests.Analysis
                 Assert.InRange(analysis.StandardCurve.Efficiency, 0.98, 1.02);
                 Assert.InRange(analysis.StandardCurve.CalculateRSquared(), 0.999, 1.0);
                 Assert.Equal(1.0.ToString("0.000"), analysis.RSquared);
+                // Slope error from log10 quantity, as the fit: sqrt(residuals² / (n - 2) / Σ(x - mean x)²).
+                var points = Enumerable.Range(0, 4).Select(well => Tuple.Create(5.0 - well, Row(study, well).Cq.Value)).ToList();
+                double slope = analysis.StandardCurve.CurveCoefficients[1], intercept = analysis.StandardCurve.CurveCoefficients[0];
+                var slopeError = Math.Sqrt(points.Sum(p => Math.Pow(p.Item2 - slope * p.Item1 - intercept, 2)) / 2 / points.Sum(p => Math.Pow(p.Item1 - 3.5, 2)));
+                Assert.InRange(slopeError, 0.01, 0.05);
+                Assert.Equal((analysis.StandardCurve.Efficiency + 1) * Math.Log(10) * slopeError / (slope * slope), analysis.StandardCurve.CalculateEfficiencyError(), 6);
                 var unknown = (StdCurveWellRow)Row(study, 4);
                 Assert.InRange(unknown.Quantity.Value, Math.Pow(10, 3.5) * 0.97, Math.Pow(10, 3.5) * 1.03);
                 Assert.False(unknown.IsUnknownSampleOutOfRange);

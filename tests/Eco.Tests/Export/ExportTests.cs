@@ -57,9 +57,11 @@ namespace Eco.Tests.Export
         }
 
         [Fact]
-        public void ExcelExportWritesASheetPerChosenTableWithTheAnalyzedCqs()
+        public void ExcelExportWritesASheetPerChosenTableWithTheAnalyzedCqsAndEscapedText()
         {
-            Open(TestStudies.StdCurve());
+            // The unknown's sample is named R&D <pilot> (escaped in the study XML).
+            var file = TestStudies.StdCurve().Sample("R&amp;D &lt;pilot&gt;");
+            Open(file.Well("Plate", 3, "R&amp;D &lt;pilot&gt;", "Unknown", "GAPDH"));
             var cqs = AnalyzedCqs();
 
             new ExportViewModel.ExportViewModel(Main).Export(Options(EnumExportType.Export_Excel, _folder));
@@ -80,6 +82,7 @@ namespace Eco.Tests.Export
             {
                 Assert.Equal(cqs[row[header.IndexOf("Well")]], double.Parse(row[header.IndexOf("Cq")]), 6);
             }
+            Assert.Contains(results, row => row.Contains("R&D <pilot>"));
             // No Excel here: the user is told where the file is.
             Assert.Contains("cannot be opened on this computer", Assert.Single(Dialogs.Messages));
         }

@@ -28,5 +28,18 @@ namespace Eco.Tests.ViewModel
             Assert.Equal(4, curves.Count());
             Assert.Empty(Dialogs.Messages);
         }
+
+        [Fact]
+        public void StudyWithAFamAndVicWellOpensAndIsAnalyzed()
+        {
+            var file = TestStudies.StdCurve().Target("IL6", "VIC");
+            file.Well("Plate", 3, "S2", "Unknown", "GAPDH", "IL6");
+            file.Plate("Plate").AddAmplification(3, Lorroza.Enumerations.enumReporter.VIC, file.Amplification(17));
+
+            Open(file);
+
+            Assert.Equal(new[] { "GAPDH", "IL6" }, Main.Study.AllExperiments[0].PlateLayout.Wells[3].WellSlots.Select(slot => slot.Assay.Name));
+            Assert.Equal(3, Assert.IsAssignableFrom<IEnumerable<StandardCurveAnalysis>>(Main.Study.Analysis).Single(curve => curve.Setting.Name == "GAPDH").StandardCurve.Count);
+        }
     }
 }

@@ -1595,7 +1595,7 @@ namespace Eco.ExportViewModel
 		{
 			stream.Write("<Cell>");
 			stream.Write($"<Data ss:Type=\"{"String"}\">");
-			stream.Write(value);
+			stream.Write(System.Security.SecurityElement.Escape(value));
 			stream.Write("</Data>");
 			stream.WriteLine("</Cell>");
 		}
@@ -1634,7 +1634,7 @@ namespace Eco.ExportViewModel
 							// The cell type comes from the column type. Values typed as object,
 							// such as the formatted results, are written as strings.
 							stream.Write($"<Data ss:Type=\"{DataType(dataColumn)}\">");
-							stream.Write(row[dataColumn].ToString());
+							stream.Write(System.Security.SecurityElement.Escape(row[dataColumn].ToString()));
 						}
 						stream.Write("</Data>");
 						stream.WriteLine("</Cell>");
@@ -1740,7 +1740,7 @@ namespace Eco.ExportViewModel
 			}
 			stream.Write("<Cell{0}>", text);
 			stream.Write($"<Data ss:Type=\"{dataType}\">");
-			stream.Write(data);
+			stream.Write(System.Security.SecurityElement.Escape(data));
 			stream.Write("</Data>");
 			stream.WriteLine("</Cell>");
 		}
