@@ -398,13 +398,19 @@ namespace Eco.View
 
             var contextMenu = new ContextMenu();
 
-            // Plate-control assignment is offered only in non-genotyping multi-experiment studies.
+            // Plate-control assignment and reset are offered only in non-genotyping multi-experiment studies.
             if (mainViewModel.Study.IsMultiExperimentStudy && !mainViewModel.Study.IsGenotyping)
             {
                 contextMenu.Items.Add(new MenuItem
                 {
                     Header = "Assign as Plate Control",
                     Command = ViewCommands.SetPlateControlCmd,
+                    CommandParameter = well
+                });
+                contextMenu.Items.Add(new MenuItem
+                {
+                    Header = "Reset Plate Control",
+                    Command = ViewCommands.ResetPlateControlCmd,
                     CommandParameter = well
                 });
             }

@@ -200,6 +200,7 @@ namespace Eco.View.Dialogs
                 {
                     if (viewModel.Study.IsRq)
                     {
+                        viewModel.Study.AnalysisSetting.RqSetting.RqAlgorithm = (RqAlgorithm)rqAlgorithm.SelectedIndex;
                         UpdateRqBindingSources(window);
                     }
 
