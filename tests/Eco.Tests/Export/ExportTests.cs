@@ -60,8 +60,8 @@ namespace Eco.Tests.Export
         public void ExcelExportWritesASheetPerChosenTableWithTheAnalyzedCqsAndEscapedText()
         {
             // The unknown's sample is named R&D <pilot> (escaped in the study XML).
-            var file = TestStudies.StdCurve().Sample("R&amp;D &lt;pilot&gt;");
-            Open(file.Well("Plate", 3, "R&amp;D &lt;pilot&gt;", "Unknown", "GAPDH"));
+            const string sampleXml = "R&amp;D &lt;pilot&gt;";
+            Open(TestStudies.StdCurve().Sample(sampleXml).Well("Plate", 3, sampleXml, "Unknown", "GAPDH"));
             var cqs = AnalyzedCqs();
 
             new ExportViewModel.ExportViewModel(Main).Export(Options(EnumExportType.Export_Excel, _folder));

@@ -37,6 +37,7 @@ namespace Eco.Tests.ViewModel
             Assert.Empty(raised);
             Assert.True(Assert.Single(changed));
             Assert.False(GraphViewModel.SelectionChanging);
+            Assert.Contains(graph.HighlightedRow, graph.SelectedRows);
             Assert.Equal(ids[1], graph.GetWellRowByID(graph.HighlightedRow).WellSlot.Id);
 
             graph.SelectedRows = new ObservableCollection<int>(ids.Take(1));
