@@ -1,13 +1,16 @@
 using System;
 using System.IO;
 using Eco.Model;
+using Eco.Tests.ViewModel;
 using Xunit;
 
 namespace Eco.Tests.Model
 {
     /// <summary>
-    /// The assay's analysis-settings rules, and a study with no runs through its file.
+    /// The assay's analysis-settings rules, and a study with no runs through its file. In the view-model
+    /// collection, since the rules read the static Study.MaxBaselineEnd that opening a study sets.
     /// </summary>
+    [Collection(ViewModelCollection.Name)]
     public class ModelRulesTests
     {
         [Fact]
