@@ -649,8 +649,8 @@ namespace Eco.Model.Analysis
             FitCurve(localStart, tentativeLineStart - localStart + 1, 0, amplitude, ref blendedSlope, ref blendedIntercept);
 
             // Segments run from each earlier start up to tentativeLineStart inclusive, going back
-            // as far as index 0.
-            for (int segmentStart = localStart - 1; segmentStart >= 0; segmentStart--)
+            // as far as index 2.
+            for (int segmentStart = localStart - 1; segmentStart >= 2; segmentStart--)
             {
                 float segmentSlope = 0.0f;
                 float segmentIntercept = 0.0f;
@@ -696,7 +696,7 @@ namespace Eco.Model.Analysis
             startCycle = startCycle < 1 ? 1 : startCycle;
             endCycle = endCycle > amplitude.Length ? amplitude.Length : endCycle;
             
-            int range = endCycle - startCycle + 1;
+            int range = Math.Max(0, endCycle - startCycle + 1);
             float[] y = new float[range];
             float[] x = new float[range];
 
