@@ -147,12 +147,13 @@ namespace Eco.Model.Analysis
             {
                 if (rowData.WellSlot.AssayRole.IsStandard)
                 {
-                    // A standard without a quantity is fitted at concentration 0.
+                    // A standard without a quantity has no concentration to fit.
                     var concentration = rowData.WellSlot.Quantity ?? 0;
 
-                    // Standards without a Cq are left out of the fit, but calcCount still advances
-                    // to stay aligned with the rows.
-                    if (double.IsNaN(CqAnalysis.CqValues[calcCount]))
+                    // Standards without a Cq or a positive quantity (an analysis stores 0 for a
+                    // missing one) are left out of the fit, but calcCount still advances to stay
+                    // aligned with the rows.
+                    if (double.IsNaN(CqAnalysis.CqValues[calcCount]) || !(rowData.WellSlot.Quantity > 0))
                     {
                         calcCount++;
                         continue;
