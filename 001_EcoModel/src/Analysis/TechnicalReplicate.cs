@@ -110,8 +110,8 @@ namespace Eco.Model.Analysis
         private bool ShouldContain(WellRow row)
         {
             if (_singlePlexed)
-                return row.SampleName == _sample &&(row.WellSlot.Experiment.IsRq || ComparesToAssay(row));
-            return row.SampleName == _sample && WellContainSameAssays(row.WellSlot.Well);
+                return (row.SampleName ?? String.Empty) == _sample &&(row.WellSlot.Experiment.IsRq || ComparesToAssay(row));
+            return (row.SampleName ?? String.Empty) == _sample && WellContainSameAssays(row.WellSlot.Well);
         }
 
         /// <summary>
