@@ -88,7 +88,7 @@ namespace Eco.Model
         /// When the abbreviation collides case-insensitively, its second character is replaced by
         /// the first of 1 to 9 then a to z that no existing abbreviation uses as its second
         /// character. With "He" and "Mu" present, a new "He" becomes "H1". A one-character
-        /// collision throws at starting[1], and if every candidate is taken the collision is
+        /// collision has the candidate appended instead, and if every candidate is taken the collision is
         /// returned unchanged.
         /// </summary>
         private static string Uniquify(string starting, string[] existingAbbreviations)
@@ -114,7 +114,7 @@ namespace Eco.Model
                     {
                         // String.Replace swaps every occurrence of that character, not just the
                         // second position.
-                        starting = starting.Replace(starting[1], digit);
+                        starting = starting.Length > 1 ? starting.Replace(starting[1], digit) : starting + digit;
                         break;
                     }
                 }     
