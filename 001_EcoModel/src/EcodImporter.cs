@@ -61,9 +61,11 @@ namespace Eco.Model
 
             // The result is discarded here; LoadPlateLayout reads the stages again for the layout.
             GetThermalProfileStages();
-            // Can return null when the session's application or experiment type is not one of the
-            // handled cases, and LoadPlateLayout then fails on it.
             var experiment = CreateExperimentSpecific(null);
+            if (experiment == null)
+            {
+                throw new Exception("Unsupported application or experiment type in " + filename);
+            }
             LoadPlateLayout(experiment);
 
             //DefinedWellCount is 0 - plate is empty - created by one of the ECO and we save it with images only
@@ -152,6 +154,10 @@ namespace Eco.Model
             }
 
             var experiment = CreateExperimentSpecific(rowIdentifier);
+            if (experiment == null)
+            {
+                throw new Exception("Unsupported application or experiment type in " + filename);
+            }
             experiment.LoadSessionData(filename, _sessionData);
             LoadRunInfo(experiment);
             experiment.Description = GetDescription();
