@@ -154,9 +154,9 @@ namespace Eco.Model.Export
 					sb.Append(",");
 				}
 				// Rounding goes through the nullable overload, but d is never null here. Appending
-				// the double uses the current culture, so a comma decimal separator would clash
+				// the double uses the invariant culture, so the decimal separator never clashes
 				// with the list separator.
-				sb.Append(RoundingDigits(d));
+				sb.Append(RoundingDigits(d).Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			}
 			return sb.ToString();
 		}
@@ -176,7 +176,7 @@ namespace Eco.Model.Export
 				{
 					sb.Append(",");
 				}
-				sb.Append(StandardQuantityRoundingDigits(d));
+				sb.Append(StandardQuantityRoundingDigits(d).Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
 			}
 			return sb.ToString();
 		}
@@ -303,7 +303,7 @@ namespace Eco.Model.Export
 			if (attribute == null) return new double[0];
 			// Empty entries are removed, so "1,,2" and a trailing comma both parse without error.
 			string[] values = ((string)attribute).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-			return values.Select(double.Parse).ToArray();
+			return values.Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 		}
 		
 		/// <summary>
@@ -315,7 +315,7 @@ namespace Eco.Model.Export
 			XAttribute attribute = element.Attribute(tokenName);
 			if (attribute == null) return new ObservableCollection<double>();
 			string[] values = ((string)attribute).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-			return new ObservableCollection<double>(values.Select(double.Parse).ToArray());
+			return new ObservableCollection<double>(values.Select(v => double.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray());
 		}
 		
 		protected DateTime GetAttributeDateTime(XElement element, string tokenName)
