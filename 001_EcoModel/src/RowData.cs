@@ -146,12 +146,11 @@ namespace Eco.Model
         }
 
         /// <summary>
-        /// Hash is reference based while Equals compares slot identity, id and color, so equal rows
-        /// can hash differently.
+        /// Hash combines id and color, which Equals also compares, so equal rows hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return unchecked(Id * 397) ^ Color;
         }
 
         public void SetColorBy(ColorBy currentColorSelection)
