@@ -1280,7 +1280,9 @@ namespace Eco.Model
                 wellRows = WellTable.WellRows;
             }
 
-            return wellRows.Any(wellRow => wellRow.WellSlot.Assay.Name == assay.Name || wellRow.WellSlot.Assay.Name == assay.Name);
+            return wellRows.Any(wellRow => wellRow.WellSlot.Assay.Name == assay.Name
+                                           || (assay.Marker != null && wellRow.WellSlot.Assay.Marker != null
+                                               && wellRow.WellSlot.Assay.Marker.Name == assay.Marker.Name));
         }
 
         public int GetThermalCycleCountByAssay(string assayName)
