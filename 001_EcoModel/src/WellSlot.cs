@@ -152,9 +152,8 @@ namespace Eco.Model
 				return false;
 			}
 
-			// A null Experiment on this side counts as a match, but a null Experiment on obj
-			// throws when this side has one.
-			bool isEqualExperiment = Experiment == null || Experiment.Name == obj.Experiment.Name;
+			// A null Experiment on either side counts as a match.
+			bool isEqualExperiment = Experiment == null || obj.Experiment == null || Experiment.Name == obj.Experiment.Name;
 			if (Equals2(obj))
 			{
 				return isEqualExperiment;
