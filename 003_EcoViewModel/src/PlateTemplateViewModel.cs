@@ -41,6 +41,11 @@ namespace Eco.ViewModel
                     var message = string.Format("File \"{0}\" already exists. Do you wish to overwrite the file?", Path.GetFileName(filename));
                     var response = _mainViewModel.DialogService.ShowMessage(message, "File Exists", DialogButton.YesNoCancel, DialogImage.Question);
 
+                    if (DialogResponse.Cancel == response)
+                    {
+                        return;
+                    }
+
                     if (DialogResponse.No == response)
                     {
                         continue;
