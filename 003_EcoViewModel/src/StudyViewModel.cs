@@ -120,12 +120,13 @@ namespace Eco.ViewModel
         /// </summary>
         public Experiment AddFileToStudy(string filePath)
         {
-            if (!IsValidExperimentFile(filePath)) return null;
-
             Experiment experiment = null;
+            Experiment replacedExperiment = null;
 
             try
             {
+                if (!IsValidExperimentFile(filePath)) return null;
+
                 // check for duplicate experiments
                 // load base experiment
 
@@ -154,7 +155,19 @@ namespace Eco.ViewModel
                     if (response == DialogResponse.No) return null;
 
                     // remove the file if user choose overwrite
+                    replacedExperiment = Study.AllExperiments.First(exp => exp.Name == fileName);
                     Study.RemoveExperimentFile(fileName);
+                }
+
+                // null means no conflicting assays were found and true means the user accepted
+                // renaming; only false stops the add.
+                var proceed = ResolveDuplicates(experiment, "Do you wish to continue adding experiment");
+
+                // proceed with adding experiment if it's null or if user chose to
+                if (proceed != null && proceed != true)
+                {
+                    if (replacedExperiment != null) _study.AddExperiment(replacedExperiment);
+                    return null;
                 }
 
                 // Copy the file to the temporary folder to avoid file locking.
@@ -167,13 +180,6 @@ namespace Eco.ViewModel
                     file.IsReadOnly = false;
                 }
                 File.Copy(filePath, tempFilePath, true);
-
-                // null means no conflicting assays were found and true means the user accepted
-                // renaming; only false stops the add.
-                var proceed = ResolveDuplicates(experiment, "Do you wish to continue adding experiment");
-
-                // proceed with adding experiment if it's null or if user chose to
-                if (proceed != null && proceed != true) return null;
 
                 _study.AddExperiment(experiment);
 
@@ -355,11 +361,17 @@ namespace Eco.ViewModel
             else
             {
                 // Thermal profile events are switched off while loading the subset and restored
-                // afterwards; an exception from the load would leave them off.
+                // afterwards, even when the load throws.
                 var originalSetting = PlateLayout.ActivateThermalProfileEvents;
                 PlateLayout.ActivateThermalProfileEvents = false;
-                experiment = Experiment.LoadExperimentSubset(filePath);
-                PlateLayout.ActivateThermalProfileEvents = originalSetting;
+                try
+                {
+                    experiment = Experiment.LoadExperimentSubset(filePath);
+                }
+                finally
+                {
+                    PlateLayout.ActivateThermalProfileEvents = originalSetting;
+                }
                 // The checks run in order and only the first failure is reported; the no-data
                 // check reads the file again.
                 if (CannotHandleExperimentType(experiment)) 
