@@ -30,7 +30,7 @@ namespace EcoGraphLibrary
         private readonly EcoGraph _parent;
         private static int[] _clusterAnnotations = new[]{34,30,36,32, 34, 30, 36, 32, 34, 30, 36, 32 };
         private static char[] _clusterAnnotationsChar = new[] { 'p', 'n', 'q', 't', 'p', 'n', 'q', 't', 'p', 'n', 'q', 't' };
-        private static string[] _clusterAnnotationsFont = new[] { "Wingdings 3", "Wingdings", "Wingdings 3", "Wingdings", "Wingdings 3", "Wingdings", "Wingdings 3", "Wingdings", "Wingdings 3" };
+        private static string[] _clusterAnnotationsFont = new[] { "Wingdings 3", "Wingdings", "Wingdings 3", "Wingdings", "Wingdings 3", "Wingdings", "Wingdings 3", "Wingdings", "Wingdings 3", "Wingdings", "Wingdings 3", "Wingdings" };
 
         public bool IsLog
         {
@@ -183,6 +183,7 @@ namespace EcoGraphLibrary
         /// </summary>
         public void HighlightItem(int index)
         {
+            if (index >= _clusterPoints.Count) return;
             if (index >= 0 && index < _numSubsets)
             {
                 Pesgo.PeAnnotation.Graph.HotSpot[_numSubsets] = AnnotationHotSpot.UpperMiddle;
