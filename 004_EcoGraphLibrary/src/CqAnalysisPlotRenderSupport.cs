@@ -100,6 +100,8 @@ namespace EcoGraphLibrary
                 _selected[i] = 0;
             }
 
+            Pesgo.PeColor.SubsetColors[0] = _assayColors[0];
+
             // With no visible items, subset 0 is shown in a fully transparent colour. This keeps
             // the graph from having no visible subsets while drawing nothing.
             if (items.Count() == 0 && NumSubsets > 0)
@@ -226,6 +228,10 @@ namespace EcoGraphLibrary
             int numPlotted = 0;
             foreach (var item in analyses)
             {
+                if (item.CqAnalysis == null)
+                {
+                    continue;
+                }
                 var subIdx = 0;
                 foreach (var point in item.Rows)
                 {
