@@ -75,7 +75,7 @@ namespace EcoGraphLibrary
             Pesgo.PeAnnotation.Graph.X[annotationIndex] = End.Offset;
             // A log axis cannot show zero or negative values, so the bottom edge uses a tiny
             // positive value there instead of a huge negative one.
-            Pesgo.PeAnnotation.Graph.Y[annotationIndex] = IsLogScale ? 1e-20 : -1e20;
+            Pesgo.PeAnnotation.Graph.Y[annotationIndex] = Pesgo.PeGrid.Configure.YAxisScaleControl == ScaleControl.Log ? 1e-20 : -1e20;
             Pesgo.PeAnnotation.Graph.Type[annotationIndex] = 47;
             Pesgo.PeAnnotation.Graph.InFront[annotationIndex] = AnnotationInFront.Top;
             Pesgo.PeAnnotation.Graph.Shadow[annotationIndex++] = false;
