@@ -388,10 +388,11 @@ namespace EcoGraphLibrary
 
             var graphRect = this.Pesgo.PeFunction.GetRectGraph();
 
-            // When the pointer leaves the plot area the drag ends with no rollback, and MouseUp
-            // still sends no analysis request, because both drag fields are cleared here.
+            // When the pointer leaves the plot area the drag ends with no rollback, and the
+            // analysis request is sent here, because MouseUp sees both drag fields cleared.
             if (!graphRect.Contains(nx, ny))
             {
+                Messenger.Default.Send(new AnalysisRequest { SuppressGraphUpdate = false });
                 this._cursorIndexBeingDragged = NonDragged;
                 this._regionBeingDragged = null;
                 return;
