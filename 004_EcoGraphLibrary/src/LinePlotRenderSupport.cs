@@ -193,6 +193,10 @@ namespace EcoGraphLibrary
             // In dual mode subsets are paired (0,1), (2,3) and so on: 4 pairs with 5 and 5 pairs
             // with 4.
             int secondSubset = DualHighlightMode ? subset % 2 == 0 ? subset + 1 : subset - 1 : -1;
+            if (secondSubset >= _numSubsets)
+            {
+                secondSubset = -1;
+            }
 
             // Save plotted wells
             if (subset >= 0 && subset < _numSubsets)
@@ -202,7 +206,7 @@ namespace EcoGraphLibrary
                 Pesgo.PePlot.SubsetLineTypes[subset] = HighlightLinetype;
                 Pesgo.PeData.SubsetsToShow[subset] = (int) PlotOnTop;
 
-                if (DualHighlightMode)
+                if (DualHighlightMode && secondSubset >= 0)
                 {
                     Pesgo.PeColor.SubsetColors[secondSubset] = HighlightColor;
                     Pesgo.PePlot.SubsetLineTypes[secondSubset] = HighlightLinetype;
@@ -218,7 +222,7 @@ namespace EcoGraphLibrary
             if (_lastHighlighted >= 0)
             {
                 // Restore color and line type
-                if (targetChanged)
+                if (targetChanged && _lastHighlighted != secondSubset)
                 {
                     Pesgo.PeColor.SubsetColors[_lastHighlighted] = _assayColors[_lastHighlighted];
                     Pesgo.PePlot.SubsetLineTypes[_lastHighlighted] = RegularLinetype;
