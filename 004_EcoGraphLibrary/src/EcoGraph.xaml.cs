@@ -262,6 +262,15 @@ namespace EcoGraphLibrary
             }
         }
 
+        /// <summary>
+        /// The same null marker for the bar chart, which has no X data.
+        /// </summary>
+        public static void UpdateNullDataSettings(bool isLog, Pego pego)
+        {
+            pego.PeData.NullDataValue = NullDataValue;
+            pego.PePlot.Option.NullDataGaps = isLog;
+        }
+
         #endregion Graph Initialization
 
         /// <summary>

@@ -77,7 +77,7 @@ namespace EcoGraphLibrary
 
             // Null-data settings depend on the scale, so they must be set before the data is
             // written.
-            EcoGraph.UpdateNullDataSettings(IsLogScale, _parent.Pesgo);
+            EcoGraph.UpdateNullDataSettings(IsLogScale, _parent.Pego);
 
             // Render can get called a second time if the user clicks a sample
             if (obj.Type == GraphInfo.GraphType.RqAssay)

@@ -14,6 +14,7 @@ namespace Gigasoft.ProEssentials
         public class OptionGroup
         {
             public double BarWidth { get; set; }
+            public bool NullDataGaps { get; set; }
         }
     }
 }
