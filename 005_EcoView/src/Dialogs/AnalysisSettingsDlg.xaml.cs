@@ -513,11 +513,11 @@ namespace Eco.View.Dialogs
 
         private void SettingsTab_CurrentChanging(object sender, System.ComponentModel.CurrentChangingEventArgs e)
         {
-            // Apply_Click is reused for validation. It is passed a null event argument, so only
-            // the Tag reports whether validation failed.
+            // The entries are validated without being applied, and the Tag holds the result
+            // for the check below.
             var originalApplyTag = AnalysisSettingsApplyBtn.Tag;
-            Apply_Click(AnalysisSettingsApplyBtn, null); // Validate entries before switching tab
-            // Apply_Click sets the Tag to false only when validation fails, so false here means
+            AnalysisSettingsApplyBtn.Tag = ValidateSettings(); // Validate entries before switching tab
+            // The Tag is false only when validation fails, so false here means
             // the entries are invalid and the tab switch must be blocked.
             if (e.IsCancelable && AnalysisSettingsApplyBtn.Tag.Equals(false))
             {
