@@ -44,7 +44,8 @@ namespace Eco.View.Dialogs
             DataContext = mainViewModel;
 
             // Setting Text rather than Value; the first ValueChanged then arrives with a null
-            // OldValue and is ignored, so this initial fill never adds or removes control types.
+            // OldValue and is diffed against the list's own count, so this initial fill never adds
+            // or removes control types.
             NumControlTypes.Text = mainViewModel.Study.ControlTypes.Count.ToString();
             // Taken after the count is shown so the snapshot holds the list exactly as it was on
             // entry.
@@ -53,25 +54,20 @@ namespace Eco.View.Dialogs
 
         private void NumControlTypes_OnValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
-            // Skips the initial population of the spinner, where there is no previous count to
-            // diff against.
-            if (e.OldValue == null)
-            {
-                return;
-            }
-
-            int oldNumber = (int)e.OldValue;
-            // A cleared spinner counts as 1, so emptying the box from 3 removes 2 control types
-            // rather than all of them.
-            int newNumber = (int?)e.NewValue ?? 1;
-            int diffNumber = newNumber - oldNumber;
-
             var viewModel = DataContext as MainViewModel;
 
             if (viewModel == null)
             {
                 return;
             }
+
+            // With no previous count (the initial population of the spinner, or a cleared box),
+            // the current list length is diffed against instead.
+            int oldNumber = e.OldValue == null ? viewModel.Study.ControlTypes.Count : (int)e.OldValue;
+            // A cleared spinner counts as 1, so emptying the box from 3 removes 2 control types
+            // rather than all of them.
+            int newNumber = (int?)e.NewValue ?? 1;
+            int diffNumber = newNumber - oldNumber;
 
             // Only the difference is applied: 4 to 2 removes 2 entries, 2 to 5 adds 3, and an
             // unchanged value does nothing.
