@@ -133,10 +133,10 @@ namespace Eco.View.Dialogs
 				        continue;
 				    }
                     ListBoxItem lbi = (ExportableExperiments.ItemContainerGenerator.ContainerFromItem(exptRef) as ListBoxItem);
-				    CheckBox theCheckbox = VisualUtility.FindVisualChild<CheckBox>(lbi, "cbExport");
+				    CheckBox theCheckbox = lbi == null ? null : VisualUtility.FindVisualChild<CheckBox>(lbi, "cbExport");
 				    // IsChecked is nullable. The comparison with true treats an indeterminate box
 				    // as unchecked.
-				    if (theCheckbox.IsChecked == true)
+				    if (theCheckbox != null && theCheckbox.IsChecked == true)
 				    {
 				        exportableExperimentRefs.Add( exptRef );
 				    }
