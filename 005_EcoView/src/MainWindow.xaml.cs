@@ -333,6 +333,11 @@ namespace Eco.View
                 case DialogResponse.Yes:
                     Mouse.OverrideCursor = Cursors.AppStarting;
                     OnCloseStudy(null, null);
+                    if (null == _saveDialogResult)
+                    {
+                        Mouse.OverrideCursor = null;
+                        break;
+                    }
                     if (studyViewModel.OpenFile(firstStudyName))
                     {
                         OpenStudyDlg.AddToMostRecentFiles(firstStudyName);
@@ -1085,7 +1090,8 @@ namespace Eco.View
             OnCloseStudy(null, null);
             // Closing is vetoed when the user cancels the save prompt or the Save As dialog.
             e.Cancel = (null == _saveDialogResult);
-            Messenger.Default.Unregister(this);
+            if (!e.Cancel)
+                Messenger.Default.Unregister(this);
             _log.Debug("Eco data analysis application closing.");
         }
 
@@ -1928,6 +1934,10 @@ namespace Eco.View
                     ecoGraph.RenderClusterPlot(mainViewModel.GraphViewModel.GraphInfo);
                 else
                     ecoGraph.RenderSupport.Render(mainViewModel.GraphViewModel.GraphInfo);
+            }
+            else
+            {
+                return;
             }
             // Plate layout and the HRM melt table are hidden before the modal message appears.
             this.plateLayout.Visibility = Visibility.Hidden;
