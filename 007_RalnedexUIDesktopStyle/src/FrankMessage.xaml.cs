@@ -145,12 +145,14 @@ namespace Ralnedex.UI.DesktopStyle
                     // Only the modal path shows Cancel, because only it can hand a result back
                     // through DialogResult.
                     window.btnCancel.Visibility = Visibility.Visible;
+                    window.btnOk.Visibility = Visibility.Visible;
                     dialogResult = window.ShowDialog();
                 }
                 else
                 {
                     window.ProvideResult = false;
                     window.btnCancel.Visibility = Visibility.Collapsed;
+                    window.btnOk.Visibility = Visibility.Visible;
                     window.Show();
                 }
             }
