@@ -59,6 +59,9 @@ namespace Eco.Tests.Analysis
                 file.Well("Plate", well, "S1", well < 4 ? "Standard" : "Unknown", well < 4 ? Math.Pow(10, log) : (double?)null, null, "GAPDH");
                 run.AddAmplification(well, enumReporter.FAM, file.Amplification(14 + (5 - log) * Log2Of10 + offsets[well]));
             }
+            // A standard with no quantity entered stays out of the fit.
+            file.Well("Plate", 5, "S1", "Standard", "GAPDH");
+            run.AddAmplification(5, enumReporter.FAM, file.Amplification(14 + Log2Of10));
             var study = Study.Open(file.Write());
             var assay = study.Assays.Single();
             assay.IsAutoBaseline = false;

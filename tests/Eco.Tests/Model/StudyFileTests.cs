@@ -1,6 +1,9 @@
 using System;
+using System.Collections.ObjectModel;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Eco.Model;
 using Eco.Tests.Support;
 using Ionic.Zip;
@@ -117,6 +120,20 @@ $@"<rdml version=""1.1"" rdmlEcoVersion=""4.0"">
             var reopened = Study.Open(savedPath);
 
             Assert.True(reopened.Equals(study));
+
+            // Saved where the decimal separator is a comma, the standard quantities read back as they were.
+            study.Assays[0].Quantities = new ObservableCollection<double> { 0.5, 100 };
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                study.Save(savedPath);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.Equal(new[] { 0.5, 100 }, Study.Open(savedPath).Assays[0].Quantities);
         }
     }
 }
