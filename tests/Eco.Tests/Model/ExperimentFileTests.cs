@@ -31,7 +31,7 @@ namespace Eco.Tests.Model
 
         private static string BlankRun
         {
-            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "005_EcoView", "Default.ecod"); }
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "Eco.View", "Default.ecod"); }
         }
 
         /// <summary>A standard-curve run: GAPDH (FAM) standard in A1 with sample S1, A2 blank with a FAM curve.</summary>
