@@ -447,12 +447,12 @@ namespace Eco.Model
 
         protected double? Rounding2Digits(double? number)
         {
-            return number.HasValue ? Math.Round((double)number, 2) : (double?)null;
+            return number.HasValue ? Math.Round((double)number, 2) : null;
         }
 
         protected double? Rounding7Digits(double? number)
         {
-            return number.HasValue ? Math.Round((double)number, 7) : (double?)null;
+            return number.HasValue ? Math.Round((double)number, 7) : null;
         }
 
         /// <summary>

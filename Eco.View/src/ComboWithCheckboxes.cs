@@ -38,7 +38,7 @@ namespace Eco.View
         /// </summary>
         public void SetText()
         {
-            var items = ItemsSource as IEnumerable;
+            var items = ItemsSource;
             Text = items == null ? string.Empty : string.Join(", ", items.OfType<ISelect>().Where(item => item.IsSelected).Select(item => item.Name));
         }
 

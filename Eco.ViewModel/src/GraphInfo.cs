@@ -217,7 +217,7 @@ namespace Eco.ViewModel
                 {
                     // Rows match only when they are the same instance at the same position. Equal
                     // rows in a different order count as different.
-                    if ((object)self[i] != (object)self2[i])
+                    if (self[i] != self2[i])
                     {
                         return false;
                     }

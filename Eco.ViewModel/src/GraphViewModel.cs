@@ -283,7 +283,7 @@ namespace Eco.ViewModel
             {
                 case GraphInfo.GraphType.Result:
                     var standardCurves = study.Analysis as IEnumerable<StandardCurveAnalysis>;
-                    return standardCurves != null && standardCurves.Any() ? (object)standardCurves.ToList() : "No standard curve to display.";
+                    return standardCurves != null && standardCurves.Any() ? standardCurves.ToList() : "No standard curve to display.";
                 case GraphInfo.GraphType.RqSample:
                 case GraphInfo.GraphType.RqAssay:
                     return (object)(study.Analysis as RelativeQuantityAnalysis) ?? "No relative quantity result to display.";

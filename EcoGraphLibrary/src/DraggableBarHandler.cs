@@ -337,14 +337,14 @@ namespace EcoGraphLibrary
             //below 0.0 rendering in log mode is not good.
             if (gY < 0.001) gY = 0.001; 
             // Integer division by 6 gives the assay that owns the dragged slot.
-            int indexOfAssayBeingDragged = (int)_thresholdindexBeingDragged / NumIndicesPerSetting;
+            int indexOfAssayBeingDragged = _thresholdindexBeingDragged / NumIndicesPerSetting;
             Settings.Study.Assays[indexOfAssayBeingDragged].IsAutoThreshold = false;
             Settings.Study.Assays[indexOfAssayBeingDragged].ManualDeltaRnThreshold = gY;
         }
 
         private void SlideBaselines(double gX)
         {
-            int indexOfAssayBeingDragged = (int)_baselineindexBeingDragged / NumIndicesPerSetting;
+            int indexOfAssayBeingDragged = _baselineindexBeingDragged / NumIndicesPerSetting;
 
             // A negative index or an empty assay list leaves the baseline unchanged.
             if (indexOfAssayBeingDragged < 0 || Settings.Study.Assays.Count <= 0)

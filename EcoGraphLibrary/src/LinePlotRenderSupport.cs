@@ -204,13 +204,13 @@ namespace EcoGraphLibrary
                 // Set highlight color and highlight line type
                 Pesgo.PeColor.SubsetColors[subset] = HighlightColor;
                 Pesgo.PePlot.SubsetLineTypes[subset] = HighlightLinetype;
-                Pesgo.PeData.SubsetsToShow[subset] = (int) PlotOnTop;
+                Pesgo.PeData.SubsetsToShow[subset] = PlotOnTop;
 
                 if (DualHighlightMode && secondSubset >= 0)
                 {
                     Pesgo.PeColor.SubsetColors[secondSubset] = HighlightColor;
                     Pesgo.PePlot.SubsetLineTypes[secondSubset] = HighlightLinetype;
-                    Pesgo.PeData.SubsetsToShow[secondSubset] = (int)PlotOnTop;    
+                    Pesgo.PeData.SubsetsToShow[secondSubset] = PlotOnTop;    
                 }
             }
             
@@ -326,7 +326,7 @@ namespace EcoGraphLibrary
 
                 // Graphic settings
                 _assayColors[subset] = Color.FromArgb(rowData.Color);
-                _selected[subset] = (int)PlotFirst;
+                _selected[subset] = PlotFirst;
 
                 Pesgo.PeColor.SubsetColors[subset] = _assayColors[subset];
                 Pesgo.PeLegend.SubsetLineTypes[subset] = RegularLinetype;
@@ -402,8 +402,8 @@ namespace EcoGraphLibrary
             // Show assays for those selected wells
             foreach (int target in items.Where(item => item >= 0))
             {
-                Pesgo.PeData.SubsetsToShow[target] = (int) PlotFirst;
-                _selected[target] = (int) PlotFirst;
+                Pesgo.PeData.SubsetsToShow[target] = PlotFirst;
+                _selected[target] = PlotFirst;
             }
 
             GraphHelper.RefreshPesgo(_parent);

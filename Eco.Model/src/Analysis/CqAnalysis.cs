@@ -70,7 +70,7 @@ namespace Eco.Model.Analysis
             {
                 // NaN marks a curve that never crossed the threshold; it is stored as a null Cq
                 // rather than a number.
-                wellRow.Cq = double.IsNaN(cqValues[index]) ? (double?)null : cqValues[index];
+                wellRow.Cq = double.IsNaN(cqValues[index]) ? null : cqValues[index];
                 // The stored curve is smoothed, while Cq was found on a separately smoothed copy
                 // of the same corrected data, so both see the same values.
                 wellRow.AmplificationDeltaRnData.Fluorescences = ThreePointSmooth(analysis.BaselineCorrected[index]);
@@ -300,8 +300,8 @@ namespace Eco.Model.Analysis
                 BaselineSlope[index] = baselineParms[1];
                 // The fit returns cycle numbers as floats, so they are rounded to the nearest
                 // whole cycle.
-                BaselineStart[index] = (int) (Math.Round((double) baselineParms[2]));  // cycle numbers should always end up being integer or a half
-                BaselineEnd[index] = (int) (Math.Round((double) baselineParms[3]));  // but just in case their not convert to nearest cycle to follow convention
+                BaselineStart[index] = (int) (Math.Round(baselineParms[2]));  // cycle numbers should always end up being integer or a half
+                BaselineEnd[index] = (int) (Math.Round(baselineParms[3]));  // but just in case their not convert to nearest cycle to follow convention
                 index++;
             }
         }
@@ -323,7 +323,7 @@ namespace Eco.Model.Analysis
             {
                 // Manual start and end are one-based cycle numbers. They must have values here,
                 // since .Value throws when they are null.
-                float[] sloff = FitBaselineManual(amplitude, (int) Setting.BaselineStart.Value, (int) Setting.BaselineEnd.Value);
+                float[] sloff = FitBaselineManual(amplitude, Setting.BaselineStart.Value, Setting.BaselineEnd.Value);
                 outputBaseline = new float[4];
                 outputBaseline[0] = sloff[0];
                 outputBaseline[1] = sloff[1];

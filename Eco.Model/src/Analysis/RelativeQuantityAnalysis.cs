@@ -520,7 +520,7 @@ namespace Eco.Model.Analysis
                     }
                     _deltaDeltaCq[targetKey] = deltaDeltaCq;
 
-                    double? rq = deltaDeltaCq == null ? (double?)null : Math.Pow(2, -deltaDeltaCq.Value);
+                    double? rq = deltaDeltaCq == null ? null : Math.Pow(2, -deltaDeltaCq.Value);
                     _relativeQuantities[targetKey] = rq;
                 }
             }

@@ -18,7 +18,7 @@ namespace Eco.View.Converters
       if (value is string)
       {
         // Whitespace-only text has a length above zero, so it counts as text.
-        return (bool)(((string)value).Length > 0);
+        return ((string)value).Length > 0;
       }
       return false;
     }

@@ -80,9 +80,9 @@ namespace Eco.View.Dialogs
                 }
                 if (Settings.Default.MostRecentStudies.Count > MaxRecentSize)
                 {
-                    for (int i = (int)MaxRecentSize - 1; i < Settings.Default.MostRecentStudies.Count; ++i)
+                    for (int i = MaxRecentSize - 1; i < Settings.Default.MostRecentStudies.Count; ++i)
                     {
-                        Settings.Default.MostRecentStudies.RemoveAt((int)MaxRecentSize - 1);
+                        Settings.Default.MostRecentStudies.RemoveAt(MaxRecentSize - 1);
                     }
                 }
                 

@@ -606,25 +606,25 @@ namespace Eco.ExportViewModel
 			int num = 0;
 			row[num++] = item.ExperimentName;
 			row[num++] = item.Name;
-			row[num++] = (((WellRow)item).Excluded ? "Excluded" : string.Empty);
+			row[num++] = (item.Excluded ? "Excluded" : string.Empty);
 			row[num++] = (item.WellSlot.IsPlateControl ? ExportBase.Column.PlateControl.GetText() : string.Empty);
 			row[num++] = item.SampleName;
-			row[num++] = ((WellRow)item).WellSlot.Assay.Name;
-			row[num++] = ((WellRow)item).WellSlot.AssayRole.Name;
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Cq);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).CqMean);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).CqStdDev);
+			row[num++] = item.WellSlot.Assay.Name;
+			row[num++] = item.WellSlot.AssayRole.Name;
+			row[num++] = GetFormattedValue(well, item.Cq);
+			row[num++] = GetFormattedValue(well, item.CqMean);
+			row[num++] = GetFormattedValue(well, item.CqStdDev);
 			row[num++] = GetFormattedValue(well, item.Quantity);
 			row[num++] = GetFormattedValue(well, item.QuantityMean);
 			row[num++] = GetFormattedValue(well, item.QuantityStdDev);
 			row[num++] = (cqSetting.IsAutoThreshold ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, ((WellRow)item).CqThreshold);
+			row[num++] = GetFormattedValue(well, item.CqThreshold);
 			row[num++] = (cqSetting.IsAutoBaseline ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, (double?)((WellRow)item).BaselineStart);
-			row[num++] = GetFormattedValue(well, (double?)((WellRow)item).BaselineEnd);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Tm1);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Tm2);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Tm3);
+			row[num++] = GetFormattedValue(well, item.BaselineStart);
+			row[num++] = GetFormattedValue(well, item.BaselineEnd);
+			row[num++] = GetFormattedValue(well, item.Tm1);
+			row[num++] = GetFormattedValue(well, item.Tm2);
+			row[num++] = GetFormattedValue(well, item.Tm3);
 			row[num] = GetStdCurveAdditionalInfo(item);
 			return row;
 		}
@@ -632,7 +632,7 @@ namespace Eco.ExportViewModel
 		private string GetStdCurveAdditionalInfo(StdCurveWellRow item)
 		{
 			string text = (item.IsUnknownSampleOutOfRange ? "Outside Dynamic Curve Range" : string.Empty);
-			string text2 = (((WellRow)item).IsCqVariationOutOfRange ? "Cq Variation Out of Range" : string.Empty);
+			string text2 = (item.IsCqVariationOutOfRange ? "Cq Variation Out of Range" : string.Empty);
 			// A separator is added only when the first message exists. Both messages together read
 			// "Outside Dynamic Curve Range; Cq Variation Out of Range".
 			string str = (string.IsNullOrEmpty(text) ? string.Empty : "; ");
@@ -689,29 +689,29 @@ namespace Eco.ExportViewModel
 			int num = 0;
 			row[num++] = item.ExperimentName;
 			row[num++] = item.Name;
-			row[num++] = (((WellRow)item).Excluded ? "Excluded" : string.Empty);
+			row[num++] = (item.Excluded ? "Excluded" : string.Empty);
 			row[num++] = (item.WellSlot.IsPlateControl ? ExportBase.Column.PlateControl.GetText() : string.Empty);
 			row[num++] = item.SampleName;
-			row[num++] = ((WellRow)item).WellSlot.Assay.Name;
-			row[num++] = ((WellRow)item).WellSlot.AssayRole.Name;
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Cq);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).CqMean);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).CqStdDev);
+			row[num++] = item.WellSlot.Assay.Name;
+			row[num++] = item.WellSlot.AssayRole.Name;
+			row[num++] = GetFormattedValue(well, item.Cq);
+			row[num++] = GetFormattedValue(well, item.CqMean);
+			row[num++] = GetFormattedValue(well, item.CqStdDev);
 			row[num++] = GetFormattedValue(well, item.DeltaCq);
 			row[num++] = GetFormattedValue(well, item.DeltaCqMean);
 			row[num++] = GetFormattedValue(well, item.DeltaCqStdDev);
 			row[num++] = GetFormattedValue(well, item.DeltaDeltaCq);
 			row[num++] = GetFormattedValue(well, item.Rq);
 			row[num++] = (cqSetting.IsAutoThreshold ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, ((WellRow)item).CqThreshold);
+			row[num++] = GetFormattedValue(well, item.CqThreshold);
 			row[num++] = GetFormattedValue(well, item.RqLowerBound);
 			row[num++] = GetFormattedValue(well, item.RqUpperBound);
 			row[num++] = (cqSetting.IsAutoBaseline ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, (double?)((WellRow)item).BaselineStart);
-			row[num++] = GetFormattedValue(well, (double?)((WellRow)item).BaselineEnd);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Tm1);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Tm2);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Tm3);
+			row[num++] = GetFormattedValue(well, item.BaselineStart);
+			row[num++] = GetFormattedValue(well, item.BaselineEnd);
+			row[num++] = GetFormattedValue(well, item.Tm1);
+			row[num++] = GetFormattedValue(well, item.Tm2);
+			row[num++] = GetFormattedValue(well, item.Tm3);
 			row[num] = GetRqAdditionalInfo(item);
 			return row;
 		}
@@ -793,27 +793,27 @@ namespace Eco.ExportViewModel
 			int num = 0;
 			row[num++] = item.ExperimentName;
 			row[num++] = item.Name;
-			row[num++] = (((WellRow)item).Excluded ? "Excluded" : string.Empty);
+			row[num++] = (item.Excluded ? "Excluded" : string.Empty);
 			row[num++] = item.SampleName;
-			row[num++] = ((WellRow)item).WellSlot.Assay.Name;
-			row[num++] = ((WellRow)item).WellSlot.AssayRole.Name;
-			row[num++] = ((WellRow)item).WellSlot.CallTypeName;
-			row[num++] = ((WellRow)item).WellSlot.CallTypeMode;
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Cq);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).CqMean);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).CqStdDev);
+			row[num++] = item.WellSlot.Assay.Name;
+			row[num++] = item.WellSlot.AssayRole.Name;
+			row[num++] = item.WellSlot.CallTypeName;
+			row[num++] = item.WellSlot.CallTypeMode;
+			row[num++] = GetFormattedValue(well, item.Cq);
+			row[num++] = GetFormattedValue(well, item.CqMean);
+			row[num++] = GetFormattedValue(well, item.CqStdDev);
 			row[num++] = (cqSetting.IsAutoThreshold ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, ((WellRow)item).CqThreshold);
+			row[num++] = GetFormattedValue(well, item.CqThreshold);
 			row[num++] = (cqSetting.IsAutoBaseline ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, (double?)((WellRow)item).BaselineStart);
-			row[num++] = GetFormattedValue(well, (double?)((WellRow)item).BaselineEnd);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).WellSlot.Assay.HrmSetting.PreMeltStart);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).WellSlot.Assay.HrmSetting.PreMeltEnd);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).WellSlot.Assay.HrmSetting.PostMeltStart);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).WellSlot.Assay.HrmSetting.PostMeltEnd);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Tm1);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Tm2);
-			row[num++] = GetFormattedValue(well, ((WellRow)item).Tm3);
+			row[num++] = GetFormattedValue(well, item.BaselineStart);
+			row[num++] = GetFormattedValue(well, item.BaselineEnd);
+			row[num++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PreMeltStart);
+			row[num++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PreMeltEnd);
+			row[num++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PostMeltStart);
+			row[num++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PostMeltEnd);
+			row[num++] = GetFormattedValue(well, item.Tm1);
+			row[num++] = GetFormattedValue(well, item.Tm2);
+			row[num++] = GetFormattedValue(well, item.Tm3);
 			return row;
 		}
 
@@ -822,26 +822,26 @@ namespace Eco.ExportViewModel
 			int num = 0;
 			row[num++] = wellRow.ExperimentName;
 			row[num++] = wellRow.Name;
-			row[num++] = (((WellRow)wellRow).Excluded ? "Excluded" : string.Empty);
+			row[num++] = (wellRow.Excluded ? "Excluded" : string.Empty);
 			row[num++] = wellRow.SampleName;
-			row[num++] = ((WellRow)wellRow).WellSlot.Assay.Name;
-			row[num++] = ((WellRow)wellRow).WellSlot.Assay.Base;
-			row[num++] = ((WellRow)wellRow).WellSlot.AssayRole.Name;
-			row[num++] = ((WellRow)wellRow).WellSlot.CallTypeName;
-			row[num++] = ((WellRow)wellRow).WellSlot.CallTypeMode;
+			row[num++] = wellRow.WellSlot.Assay.Name;
+			row[num++] = wellRow.WellSlot.Assay.Base;
+			row[num++] = wellRow.WellSlot.AssayRole.Name;
+			row[num++] = wellRow.WellSlot.CallTypeName;
+			row[num++] = wellRow.WellSlot.CallTypeMode;
 			// The branch must mirror the same flag in GenotypingResultsTable, or values shift into
 			// the wrong columns.
 			if (!_study.IsSingleReadGtExperimentStudy)
 			{
-				row[num++] = GetFormattedValue(well, ((WellRow)wellRow).Cq);
-				row[num++] = GetFormattedValue(well, ((WellRow)wellRow).CqMean);
-				row[num++] = GetFormattedValue(well, ((WellRow)wellRow).CqStdDev);
+				row[num++] = GetFormattedValue(well, wellRow.Cq);
+				row[num++] = GetFormattedValue(well, wellRow.CqMean);
+				row[num++] = GetFormattedValue(well, wellRow.CqStdDev);
 				row[num++] = GetFormattedValue(well, wellRow.DeltaR);
-				row[num++] = (((WellRow)wellRow).WellSlot.Assay.IsAutoThreshold ? "Auto" : "Manual");
-				row[num++] = GetFormattedValue(well, ((WellRow)wellRow).CqThreshold);
-				row[num++] = (((WellRow)wellRow).WellSlot.Assay.IsAutoBaseline ? "Auto" : "Manual");
-				row[num++] = GetFormattedValue(well, (double?)((WellRow)wellRow).BaselineStart);
-				row[num++] = GetFormattedValue(well, (double?)((WellRow)wellRow).BaselineEnd);
+				row[num++] = (wellRow.WellSlot.Assay.IsAutoThreshold ? "Auto" : "Manual");
+				row[num++] = GetFormattedValue(well, wellRow.CqThreshold);
+				row[num++] = (wellRow.WellSlot.Assay.IsAutoBaseline ? "Auto" : "Manual");
+				row[num++] = GetFormattedValue(well, wellRow.BaselineStart);
+				row[num++] = GetFormattedValue(well, wellRow.BaselineEnd);
 			}
 			else
 			{

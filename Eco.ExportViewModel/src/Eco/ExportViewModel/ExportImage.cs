@@ -146,7 +146,7 @@ namespace Eco.ExportViewModel
         {
             var graph = new EcoGraph { AnalysisSetting = _study.AnalysisSetting };
             graph.GraphInfo = graphInfo;
-            Control chart = (graphInfo.PlotableItem is RelativeQuantityAnalysis) ? (Control)graph.Pego : graph.Pesgo;
+            Control chart = (graphInfo.PlotableItem is RelativeQuantityAnalysis) ? graph.Pego : graph.Pesgo;
             chart.Size = new Size(PictureWidth, PictureHeight);
             using (Bitmap bitmap = new Bitmap(PictureWidth, PictureHeight))
             {
