@@ -116,7 +116,7 @@ namespace Eco.ExportViewModel
 			}
 			// With no dialog service the file goes to the temporary path. The launch step below
 			// still opens FullExportPath.
-			string path = ((dialogService != null) ? FullExportPath : TempExportPath);
+			string path = (dialogService != null) ? FullExportPath : TempExportPath;
 			using (StreamWriter streamWriter = new StreamWriter(path, false))
 			{
 				// Header and namespaces for the SpreadsheetML format, which lets Excel open the
@@ -151,7 +151,7 @@ namespace Eco.ExportViewModel
 		{
 			// First throws if no experiment has this name, so it must be called with an experiment
 			// name.
-			Experiment experiment = _study.AllExperiments.First((Experiment item) => item.Name == experimentName);
+			Experiment experiment = _study.AllExperiments.First(item => item.Name == experimentName);
 			stream.WriteLine("<Row>");
 			WriteCell(stream, "String", "Total Program Length");
 			WriteCell(stream, "String", GetProgramLength(experiment));
@@ -159,8 +159,8 @@ namespace Eco.ExportViewModel
 			stream.WriteLine("<Row>");
 			WriteCell(stream, "String", "Total Cycle Count");
 			// Only PCR stages count toward the total. Melt and other stages are ignored.
-			int val = experiment.PlateLayout.ThermalProfileStages.Where((ThermalProfileStage stage) => stage.StageType == Enums.enumStageType.PCR).Sum((ThermalProfileStage stage) => stage.NumberOfCycles);
-			WriteCell(stream, "Number", val.ToString());
+			int pcrCycleCount = experiment.PlateLayout.ThermalProfileStages.Where(stage => stage.StageType == Enums.enumStageType.PCR).Sum(stage => stage.NumberOfCycles);
+			WriteCell(stream, "Number", pcrCycleCount.ToString());
 			stream.WriteLine("</Row>");
 		}
 
@@ -268,8 +268,8 @@ namespace Eco.ExportViewModel
 			{
 				return;
 			}
-			IEnumerable<StandardCurveAnalysis> enumerable = StandardCurveAnalysis.AnalyzeStudy(_study);
-			if (!enumerable.Any())
+			IEnumerable<StandardCurveAnalysis> analyses = StandardCurveAnalysis.AnalyzeStudy(_study);
+			if (!analyses.Any())
 			{
 				return;
 			}
@@ -281,7 +281,7 @@ namespace Eco.ExportViewModel
 			WriteCell(stream, "String", ExportBase.Column.Equation.GetText());
 			WriteCell(stream, "String", ExportBase.Column.R2.GetText());
 			stream.WriteLine("</Row>");
-			foreach (StandardCurveAnalysis item in enumerable)
+			foreach (StandardCurveAnalysis item in analyses)
 			{
 				stream.WriteLine("<Row>");
 				WriteCell(stream, "String", item.Setting.Name);
@@ -343,8 +343,8 @@ namespace Eco.ExportViewModel
 		{
 			stream.WriteLine("<Row>");
 			// The label is plural only when there is more than one reference assay.
-			WriteCell(stream, "String", (_study.Assays.Count((Assay assay) => assay.IsReference) > 1) ? "Reference Assays" : "Reference Assay");
-			foreach (Assay item in _study.Assays.Where((Assay assay) => assay.IsReference))
+			WriteCell(stream, "String", (_study.Assays.Count(assay => assay.IsReference) > 1) ? "Reference Assays" : "Reference Assay");
+			foreach (Assay item in _study.Assays.Where(assay => assay.IsReference))
 			{
 				WriteCell(stream, "String", item.Name);
 			}
@@ -354,7 +354,7 @@ namespace Eco.ExportViewModel
 		private string GetReferenceSample()
 		{
 			// Returns the first reference sample, or an empty string when there is none.
-			foreach (Sample item in _study.Samples.Where((Sample sample) => sample.IsReference))
+			foreach (Sample item in _study.Samples.Where(sample => sample.IsReference))
 			{
 				return item.Name;
 			}
@@ -377,7 +377,7 @@ namespace Eco.ExportViewModel
 				WriteCell(stream, "String", assay.Name);
 				// The reference well is looked up only on the first experiment's plate, matching
 				// on the assay of its first slot.
-				Well referenceWell = _study.AllExperiments[0].PlateLayout.Wells.FirstOrDefault((Well well) => well.IsReference && well.WellSlots[0] != null && well.WellSlots[0].Assay != null && well.WellSlots[0].Assay.Name == assay.Name);
+				Well referenceWell = _study.AllExperiments[0].PlateLayout.Wells.FirstOrDefault(well => well.IsReference && well.WellSlots[0] != null && well.WellSlots[0].Assay != null && well.WellSlots[0].Assay.Name == assay.Name);
 				WriteCell(stream, "String", referenceWell != null ? referenceWell.ReferenceName : "N/A");
 				stream.WriteLine("</Row>");
 			}
@@ -412,9 +412,9 @@ namespace Eco.ExportViewModel
 				}.Start();
 				return;
 			}
-			string text = $"{filename} has been exported, but cannot be opened on this computer.  To view file, transfer to a computer with Excel installed.";
-			dialogService.ShowMessage(text, "Export Excel", DialogButton.OK, DialogImage.Error);
-			_log.Error(text);
+			string message = $"{filename} has been exported, but cannot be opened on this computer.  To view file, transfer to a computer with Excel installed.";
+			dialogService.ShowMessage(message, "Export Excel", DialogButton.OK, DialogImage.Error);
+			_log.Error(message);
 		}
 
 		public DataSet GatherData()
@@ -475,18 +475,18 @@ namespace Eco.ExportViewModel
 				foreach (ThermalProfileStage thermalProfileStage in thermalCycleSortedExperiment.PlateLayout.ThermalProfileStages)
 				{
 					// Step numbers restart at 1 in every stage.
-					int num = 1;
+					int stepNumber = 1;
 					foreach (ThermalProfileStep thermalProfileStep in thermalProfileStage.ThermalProfileSteps)
 					{
-						int num2 = 0;
+						int column = 0;
 						DataRow row = thermalProfileTable.NewRow();
-						row[num2++] = thermalCycleSortedExperiment.Name;
-						row[num2++] = thermalProfileStage.Name;
-						row[num2++] = "Step " + num++;
-						row[num2++] = thermalProfileStep.Temperature.ToString("0.00");
+						row[column++] = thermalCycleSortedExperiment.Name;
+						row[column++] = thermalProfileStage.Name;
+						row[column++] = "Step " + stepNumber++;
+						row[column++] = thermalProfileStep.Temperature.ToString("0.00");
 						// Hold time is cut to whole seconds: 30.9 becomes 0:00:30.
-						row[num2++] = new TimeSpan(0, 0, 0, (int)thermalProfileStep.HoldTime);
-						row[num2] = thermalProfileStage.NumberOfCycles;
+						row[column++] = new TimeSpan(0, 0, 0, (int)thermalProfileStep.HoldTime);
+						row[column] = thermalProfileStage.NumberOfCycles;
 						thermalProfileTable.Rows.Add(row);
 					}
 				}
@@ -505,10 +505,8 @@ namespace Eco.ExportViewModel
 					{
 						continue;
 					}
-					Experiment experiment = thermalCycleSortedExperiment;
-					Well well2 = well;
 					foreach (WellRow item in from wellRow in _study.WellRows
-						where wellRow.ExperimentName == experiment.Name && wellRow.WellSlot.Well.Name == well2.Name
+						where wellRow.ExperimentName == thermalCycleSortedExperiment.Name && wellRow.WellSlot.Well.Name == well.Name
 						select wellRow)
 					{
 						DataRow dataRow = GetDataRow(well, item, resultsTable);
@@ -603,40 +601,40 @@ namespace Eco.ExportViewModel
 		{
 			// Values are written by position, so their order must match the AddDataColumn calls in
 			// StdCurveResultsTable.
-			int num = 0;
-			row[num++] = item.ExperimentName;
-			row[num++] = item.Name;
-			row[num++] = (item.Excluded ? "Excluded" : string.Empty);
-			row[num++] = (item.WellSlot.IsPlateControl ? ExportBase.Column.PlateControl.GetText() : string.Empty);
-			row[num++] = item.SampleName;
-			row[num++] = item.WellSlot.Assay.Name;
-			row[num++] = item.WellSlot.AssayRole.Name;
-			row[num++] = GetFormattedValue(well, item.Cq);
-			row[num++] = GetFormattedValue(well, item.CqMean);
-			row[num++] = GetFormattedValue(well, item.CqStdDev);
-			row[num++] = GetFormattedValue(well, item.Quantity);
-			row[num++] = GetFormattedValue(well, item.QuantityMean);
-			row[num++] = GetFormattedValue(well, item.QuantityStdDev);
-			row[num++] = (cqSetting.IsAutoThreshold ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, item.CqThreshold);
-			row[num++] = (cqSetting.IsAutoBaseline ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, item.BaselineStart);
-			row[num++] = GetFormattedValue(well, item.BaselineEnd);
-			row[num++] = GetFormattedValue(well, item.Tm1);
-			row[num++] = GetFormattedValue(well, item.Tm2);
-			row[num++] = GetFormattedValue(well, item.Tm3);
-			row[num] = GetStdCurveAdditionalInfo(item);
+			int column = 0;
+			row[column++] = item.ExperimentName;
+			row[column++] = item.Name;
+			row[column++] = item.Excluded ? "Excluded" : string.Empty;
+			row[column++] = item.WellSlot.IsPlateControl ? ExportBase.Column.PlateControl.GetText() : string.Empty;
+			row[column++] = item.SampleName;
+			row[column++] = item.WellSlot.Assay.Name;
+			row[column++] = item.WellSlot.AssayRole.Name;
+			row[column++] = GetFormattedValue(well, item.Cq);
+			row[column++] = GetFormattedValue(well, item.CqMean);
+			row[column++] = GetFormattedValue(well, item.CqStdDev);
+			row[column++] = GetFormattedValue(well, item.Quantity);
+			row[column++] = GetFormattedValue(well, item.QuantityMean);
+			row[column++] = GetFormattedValue(well, item.QuantityStdDev);
+			row[column++] = cqSetting.IsAutoThreshold ? "Auto" : "Manual";
+			row[column++] = GetFormattedValue(well, item.CqThreshold);
+			row[column++] = cqSetting.IsAutoBaseline ? "Auto" : "Manual";
+			row[column++] = GetFormattedValue(well, item.BaselineStart);
+			row[column++] = GetFormattedValue(well, item.BaselineEnd);
+			row[column++] = GetFormattedValue(well, item.Tm1);
+			row[column++] = GetFormattedValue(well, item.Tm2);
+			row[column++] = GetFormattedValue(well, item.Tm3);
+			row[column] = GetStdCurveAdditionalInfo(item);
 			return row;
 		}
 
 		private string GetStdCurveAdditionalInfo(StdCurveWellRow item)
 		{
-			string text = (item.IsUnknownSampleOutOfRange ? "Outside Dynamic Curve Range" : string.Empty);
-			string text2 = (item.IsCqVariationOutOfRange ? "Cq Variation Out of Range" : string.Empty);
+			string rangeMessage = item.IsUnknownSampleOutOfRange ? "Outside Dynamic Curve Range" : string.Empty;
+			string variationMessage = item.IsCqVariationOutOfRange ? "Cq Variation Out of Range" : string.Empty;
 			// A separator is added only when the first message exists. Both messages together read
 			// "Outside Dynamic Curve Range; Cq Variation Out of Range".
-			string str = (string.IsNullOrEmpty(text) ? string.Empty : "; ");
-			return text + str + text2;
+			string separator = string.IsNullOrEmpty(rangeMessage) ? string.Empty : "; ";
+			return rangeMessage + separator + variationMessage;
 		}
 
 		private string GetRqAdditionalInfo(WellRow item)
@@ -686,33 +684,33 @@ namespace Eco.ExportViewModel
 		private DataRow GetRqDataRow(Assay cqSetting, Well well, DataRow row, RqWellRow item)
 		{
 			// Order must match RqResultsTable column by column.
-			int num = 0;
-			row[num++] = item.ExperimentName;
-			row[num++] = item.Name;
-			row[num++] = (item.Excluded ? "Excluded" : string.Empty);
-			row[num++] = (item.WellSlot.IsPlateControl ? ExportBase.Column.PlateControl.GetText() : string.Empty);
-			row[num++] = item.SampleName;
-			row[num++] = item.WellSlot.Assay.Name;
-			row[num++] = item.WellSlot.AssayRole.Name;
-			row[num++] = GetFormattedValue(well, item.Cq);
-			row[num++] = GetFormattedValue(well, item.CqMean);
-			row[num++] = GetFormattedValue(well, item.CqStdDev);
-			row[num++] = GetFormattedValue(well, item.DeltaCq);
-			row[num++] = GetFormattedValue(well, item.DeltaCqMean);
-			row[num++] = GetFormattedValue(well, item.DeltaCqStdDev);
-			row[num++] = GetFormattedValue(well, item.DeltaDeltaCq);
-			row[num++] = GetFormattedValue(well, item.Rq);
-			row[num++] = (cqSetting.IsAutoThreshold ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, item.CqThreshold);
-			row[num++] = GetFormattedValue(well, item.RqLowerBound);
-			row[num++] = GetFormattedValue(well, item.RqUpperBound);
-			row[num++] = (cqSetting.IsAutoBaseline ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, item.BaselineStart);
-			row[num++] = GetFormattedValue(well, item.BaselineEnd);
-			row[num++] = GetFormattedValue(well, item.Tm1);
-			row[num++] = GetFormattedValue(well, item.Tm2);
-			row[num++] = GetFormattedValue(well, item.Tm3);
-			row[num] = GetRqAdditionalInfo(item);
+			int column = 0;
+			row[column++] = item.ExperimentName;
+			row[column++] = item.Name;
+			row[column++] = item.Excluded ? "Excluded" : string.Empty;
+			row[column++] = item.WellSlot.IsPlateControl ? ExportBase.Column.PlateControl.GetText() : string.Empty;
+			row[column++] = item.SampleName;
+			row[column++] = item.WellSlot.Assay.Name;
+			row[column++] = item.WellSlot.AssayRole.Name;
+			row[column++] = GetFormattedValue(well, item.Cq);
+			row[column++] = GetFormattedValue(well, item.CqMean);
+			row[column++] = GetFormattedValue(well, item.CqStdDev);
+			row[column++] = GetFormattedValue(well, item.DeltaCq);
+			row[column++] = GetFormattedValue(well, item.DeltaCqMean);
+			row[column++] = GetFormattedValue(well, item.DeltaCqStdDev);
+			row[column++] = GetFormattedValue(well, item.DeltaDeltaCq);
+			row[column++] = GetFormattedValue(well, item.Rq);
+			row[column++] = cqSetting.IsAutoThreshold ? "Auto" : "Manual";
+			row[column++] = GetFormattedValue(well, item.CqThreshold);
+			row[column++] = GetFormattedValue(well, item.RqLowerBound);
+			row[column++] = GetFormattedValue(well, item.RqUpperBound);
+			row[column++] = cqSetting.IsAutoBaseline ? "Auto" : "Manual";
+			row[column++] = GetFormattedValue(well, item.BaselineStart);
+			row[column++] = GetFormattedValue(well, item.BaselineEnd);
+			row[column++] = GetFormattedValue(well, item.Tm1);
+			row[column++] = GetFormattedValue(well, item.Tm2);
+			row[column++] = GetFormattedValue(well, item.Tm3);
+			row[column] = GetRqAdditionalInfo(item);
 			return row;
 		}
 
@@ -790,62 +788,62 @@ namespace Eco.ExportViewModel
 		{
 			// Order must match HrmResultsTable. The trailing Additional Information column is left
 			// unset.
-			int num = 0;
-			row[num++] = item.ExperimentName;
-			row[num++] = item.Name;
-			row[num++] = (item.Excluded ? "Excluded" : string.Empty);
-			row[num++] = item.SampleName;
-			row[num++] = item.WellSlot.Assay.Name;
-			row[num++] = item.WellSlot.AssayRole.Name;
-			row[num++] = item.WellSlot.CallTypeName;
-			row[num++] = item.WellSlot.CallTypeMode;
-			row[num++] = GetFormattedValue(well, item.Cq);
-			row[num++] = GetFormattedValue(well, item.CqMean);
-			row[num++] = GetFormattedValue(well, item.CqStdDev);
-			row[num++] = (cqSetting.IsAutoThreshold ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, item.CqThreshold);
-			row[num++] = (cqSetting.IsAutoBaseline ? "Auto" : "Manual");
-			row[num++] = GetFormattedValue(well, item.BaselineStart);
-			row[num++] = GetFormattedValue(well, item.BaselineEnd);
-			row[num++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PreMeltStart);
-			row[num++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PreMeltEnd);
-			row[num++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PostMeltStart);
-			row[num++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PostMeltEnd);
-			row[num++] = GetFormattedValue(well, item.Tm1);
-			row[num++] = GetFormattedValue(well, item.Tm2);
-			row[num++] = GetFormattedValue(well, item.Tm3);
+			int column = 0;
+			row[column++] = item.ExperimentName;
+			row[column++] = item.Name;
+			row[column++] = item.Excluded ? "Excluded" : string.Empty;
+			row[column++] = item.SampleName;
+			row[column++] = item.WellSlot.Assay.Name;
+			row[column++] = item.WellSlot.AssayRole.Name;
+			row[column++] = item.WellSlot.CallTypeName;
+			row[column++] = item.WellSlot.CallTypeMode;
+			row[column++] = GetFormattedValue(well, item.Cq);
+			row[column++] = GetFormattedValue(well, item.CqMean);
+			row[column++] = GetFormattedValue(well, item.CqStdDev);
+			row[column++] = cqSetting.IsAutoThreshold ? "Auto" : "Manual";
+			row[column++] = GetFormattedValue(well, item.CqThreshold);
+			row[column++] = cqSetting.IsAutoBaseline ? "Auto" : "Manual";
+			row[column++] = GetFormattedValue(well, item.BaselineStart);
+			row[column++] = GetFormattedValue(well, item.BaselineEnd);
+			row[column++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PreMeltStart);
+			row[column++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PreMeltEnd);
+			row[column++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PostMeltStart);
+			row[column++] = GetFormattedValue(well, item.WellSlot.Assay.HrmSetting.PostMeltEnd);
+			row[column++] = GetFormattedValue(well, item.Tm1);
+			row[column++] = GetFormattedValue(well, item.Tm2);
+			row[column++] = GetFormattedValue(well, item.Tm3);
 			return row;
 		}
 
 		private DataRow GetGenotypingDataRow(Assay cqSetting, Well well, DataRow row, GenotypingWellRow wellRow)
 		{
-			int num = 0;
-			row[num++] = wellRow.ExperimentName;
-			row[num++] = wellRow.Name;
-			row[num++] = (wellRow.Excluded ? "Excluded" : string.Empty);
-			row[num++] = wellRow.SampleName;
-			row[num++] = wellRow.WellSlot.Assay.Name;
-			row[num++] = wellRow.WellSlot.Assay.Base;
-			row[num++] = wellRow.WellSlot.AssayRole.Name;
-			row[num++] = wellRow.WellSlot.CallTypeName;
-			row[num++] = wellRow.WellSlot.CallTypeMode;
+			int column = 0;
+			row[column++] = wellRow.ExperimentName;
+			row[column++] = wellRow.Name;
+			row[column++] = wellRow.Excluded ? "Excluded" : string.Empty;
+			row[column++] = wellRow.SampleName;
+			row[column++] = wellRow.WellSlot.Assay.Name;
+			row[column++] = wellRow.WellSlot.Assay.Base;
+			row[column++] = wellRow.WellSlot.AssayRole.Name;
+			row[column++] = wellRow.WellSlot.CallTypeName;
+			row[column++] = wellRow.WellSlot.CallTypeMode;
 			// The branch must mirror the same flag in GenotypingResultsTable, or values shift into
 			// the wrong columns.
 			if (!_study.IsSingleReadGtExperimentStudy)
 			{
-				row[num++] = GetFormattedValue(well, wellRow.Cq);
-				row[num++] = GetFormattedValue(well, wellRow.CqMean);
-				row[num++] = GetFormattedValue(well, wellRow.CqStdDev);
-				row[num++] = GetFormattedValue(well, wellRow.DeltaR);
-				row[num++] = (wellRow.WellSlot.Assay.IsAutoThreshold ? "Auto" : "Manual");
-				row[num++] = GetFormattedValue(well, wellRow.CqThreshold);
-				row[num++] = (wellRow.WellSlot.Assay.IsAutoBaseline ? "Auto" : "Manual");
-				row[num++] = GetFormattedValue(well, wellRow.BaselineStart);
-				row[num++] = GetFormattedValue(well, wellRow.BaselineEnd);
+				row[column++] = GetFormattedValue(well, wellRow.Cq);
+				row[column++] = GetFormattedValue(well, wellRow.CqMean);
+				row[column++] = GetFormattedValue(well, wellRow.CqStdDev);
+				row[column++] = GetFormattedValue(well, wellRow.DeltaR);
+				row[column++] = wellRow.WellSlot.Assay.IsAutoThreshold ? "Auto" : "Manual";
+				row[column++] = GetFormattedValue(well, wellRow.CqThreshold);
+				row[column++] = wellRow.WellSlot.Assay.IsAutoBaseline ? "Auto" : "Manual";
+				row[column++] = GetFormattedValue(well, wellRow.BaselineStart);
+				row[column++] = GetFormattedValue(well, wellRow.BaselineEnd);
 			}
 			else
 			{
-				row[num++] = GetFormattedValue(well, wellRow.R);
+				row[column++] = GetFormattedValue(well, wellRow.R);
 			}
 			return row;
 		}
@@ -894,29 +892,29 @@ namespace Eco.ExportViewModel
 					}
 					foreach (WellSlot wellSlot in well.WellSlots)
 					{
-						int num = 0;
+						int column = 0;
 						DataRow dataRow = wellPlateTable.NewRow();
-						dataRow[num++] = thermalCycleSortedExperiment.Name;
-						dataRow[num++] = well.Name;
-						dataRow[num++] = (well.Excluded ? "Excluded" : string.Empty);
+						dataRow[column++] = thermalCycleSortedExperiment.Name;
+						dataRow[column++] = well.Name;
+						dataRow[column++] = well.Excluded ? "Excluded" : string.Empty;
 						if (!_study.IsHrm && !_study.IsGenotyping)
 						{
-							dataRow[num++] = (well.IsPlateControl ? "Plate Control" : string.Empty);
+							dataRow[column++] = well.IsPlateControl ? "Plate Control" : string.Empty;
 						}
-						dataRow[num++] = ((well.Sample == null) ? string.Empty : well.Sample.Name);
-						dataRow[num++] = wellSlot.Assay.Name;
+						dataRow[column++] = (well.Sample == null) ? string.Empty : well.Sample.Name;
+						dataRow[column++] = wellSlot.Assay.Name;
 						if (_study.IsGenotyping)
 						{
-							dataRow[num++] = wellSlot.Assay.Base;
+							dataRow[column++] = wellSlot.Assay.Base;
 						}
-						dataRow[num++] = wellSlot.AssayRole.Name;
-						dataRow[num++] = wellSlot.Assay.Reporter;
-						dataRow[num++] = wellSlot.Assay.Quencher;
+						dataRow[column++] = wellSlot.AssayRole.Name;
+						dataRow[column++] = wellSlot.Assay.Reporter;
+						dataRow[column++] = wellSlot.Assay.Quencher;
 						// The quantity is filled only for standards. Other roles leave the cell
 						// blank.
 						if (_study.IsStdCurve && wellSlot.AssayRole.IsStandard)
 						{
-							dataRow[num] = GetFormattedValue(well, wellSlot.Quantity);
+							dataRow[column] = GetFormattedValue(well, wellSlot.Quantity);
 						}
 						wellPlateTable.Rows.Add(dataRow);
 					}
@@ -954,14 +952,14 @@ namespace Eco.ExportViewModel
 			SortedDictionary<int, WellRowCollection> sortedCycles = GetSortedCycles(dataSet, table);
 			// Groups are keyed by the number of fluorescence values and visited largest first.
 			// This keeps the widest group's cycle columns at the front of the table.
-			foreach (KeyValuePair<int, WellRowCollection> item in sortedCycles.Reverse())
+			foreach (KeyValuePair<int, WellRowCollection> cycleGroup in sortedCycles.Reverse())
 			{
 				// The header flag is reset for each group. Each group therefore adds its own
 				// marker row and any cycle columns it needs.
 				bool cycleHeaderAdded = false;
-				foreach (KeyValuePair<string, WellRowData> item2 in item.Value)
+				foreach (KeyValuePair<string, WellRowData> wellEntry in cycleGroup.Value)
 				{
-					SetDataContentBySortedCycle(table, item2.Value, ref cycleHeaderAdded);
+					SetDataContentBySortedCycle(table, wellEntry.Value, ref cycleHeaderAdded);
 				}
 			}
 			dataSet.Tables.Add(table);
@@ -975,13 +973,13 @@ namespace Eco.ExportViewModel
 			if (rowData != null && rowData.Fluorescences.Any())
 			{
 				SaveMeltTemperatures(wellRow.ExperimentName + table.TableName, rowData.Xticks);
-				int num = 0;
+				int column = 0;
 				DataRow dataRow = table.NewRow();
-				dataRow[num++] = wellRow.ExperimentName;
-				dataRow[num++] = wellRow.Name;
-				dataRow[num++] = (wellRow.Excluded ? "Excluded" : string.Empty);
-				dataRow[num++] = wellRow.WellSlot.Assay.Name;
-				cycleHeaderAdded = GetCycleValues(table, dataRow, cycleHeaderAdded, num, rowData, cycleOffset);
+				dataRow[column++] = wellRow.ExperimentName;
+				dataRow[column++] = wellRow.Name;
+				dataRow[column++] = wellRow.Excluded ? "Excluded" : string.Empty;
+				dataRow[column++] = wellRow.WellSlot.Assay.Name;
+				cycleHeaderAdded = GetCycleValues(table, dataRow, cycleHeaderAdded, column, rowData, cycleOffset);
 			}
 		}
 
@@ -991,7 +989,7 @@ namespace Eco.ExportViewModel
 			{
 				return null;
 			}
-			SortedDictionary<int, WellRowCollection> sortedDictionary = new SortedDictionary<int, WellRowCollection>();
+			SortedDictionary<int, WellRowCollection> sortedCycles = new SortedDictionary<int, WellRowCollection>();
 			RowData rowData = null;
 			// Fetched once before the query, so the well-row list is not rebuilt for every well.
 			IEnumerable<WellRow> allWellRows = GetTotalWellRowsIncludingRox(table);
@@ -1028,18 +1026,18 @@ namespace Eco.ExportViewModel
 					// and 65.0 give 55, so the first column is headed "Cycle 56".
 					int cycleOffset = (int)Math.Round(10.0 * (rowData.Xticks[0] - item.ComponentPcrMeltData.Xticks[0]));
 					WellRowData wellRowData = new WellRowData(item, rowData, cycleOffset);
-					if (!sortedDictionary.TryGetValue(wellRowData.NumFluorescences, out var value))
+					if (!sortedCycles.TryGetValue(wellRowData.NumFluorescences, out var cycleGroup))
 					{
-						value = new WellRowCollection(wellRowData.NumFluorescences);
-						sortedDictionary.Add(wellRowData.NumFluorescences, value);
+						cycleGroup = new WellRowCollection(wellRowData.NumFluorescences);
+						sortedCycles.Add(wellRowData.NumFluorescences, cycleGroup);
 					}
 					// Rows within a group are ordered by well name. SortedDictionary.Add throws on
 					// a duplicate key, so two rows with the same name and the same point count
 					// cannot share a group.
-					value.Add(wellRowData.SortableKey, wellRowData);
+					cycleGroup.Add(wellRowData.SortableKey, wellRowData);
 				}
 			}
-			return sortedDictionary;
+			return sortedCycles;
 		}
 
 		private List<WellRow> CollectWellRows(DataTable table, string experimentName, string wellName)
@@ -1074,25 +1072,25 @@ namespace Eco.ExportViewModel
 
 		private IEnumerable<WellRow> GetTotalWellRowsIncludingRox(DataTable table)
 		{
-			ObservableCollection<WellRow> observableCollection = _study.WellRows;
+			ObservableCollection<WellRow> wellRows = _study.WellRows;
 			// ROX well rows are added only for the component data table, and only when ROX
 			// normalization is on.
 			if (table.TableName == ComponentData && _study.HasRoxNormalization)
 			{
 				// A copy is used so the ROX rows are added only to this export's list, leaving
 				// _study.WellRows unchanged.
-				observableCollection = new ObservableCollection<WellRow>(_study.WellRows);
+				wellRows = new ObservableCollection<WellRow>(_study.WellRows);
 				foreach (WellRow roxWellRow in _study.WellTable.RoxWellRows)
 				{
-					observableCollection.Add(roxWellRow);
+					wellRows.Add(roxWellRow);
 				}
 			}
-			return observableCollection;
+			return wellRows;
 		}
 
 		private bool GetRawData(DataTable table, bool cycleHeaderAdded, string experimentName, string wellName)
 		{
-			foreach (RawData item in _study.WellTable.RawDatas.Where((RawData rawData) => rawData.Well.Experiment.Name == experimentName && rawData.Well.Name == wellName))
+			foreach (RawData item in _study.WellTable.RawDatas.Where(rawData => rawData.Well.Experiment.Name == experimentName && rawData.Well.Name == wellName))
 			{
 				cycleHeaderAdded = SetRawDataContent(experimentName, table, cycleHeaderAdded, item);
 			}
@@ -1101,7 +1099,7 @@ namespace Eco.ExportViewModel
 
 		private bool GetRawMeltData(DataTable table, bool cycleHeaderAdded, string experimentName, string wellName)
 		{
-			foreach (RawData item in _study.WellTable.RawMeltDatas.Where((RawData rawData) => rawData.Well.Experiment.Name == experimentName && rawData.Well.Name == wellName))
+			foreach (RawData item in _study.WellTable.RawMeltDatas.Where(rawData => rawData.Well.Experiment.Name == experimentName && rawData.Well.Name == wellName))
 			{
 				cycleHeaderAdded = SetRawMeltDataContent(experimentName, table, cycleHeaderAdded, item);
 			}
@@ -1110,25 +1108,25 @@ namespace Eco.ExportViewModel
 
 		private bool SetDataContent(string experimentName, DataTable table, bool cycleHeaderAdded, WellRow item)
 		{
-			int num = 0;
+			int column = 0;
 			int cycleOffset = 0;
 			RowData rowData = null;
 			DataRow dataRow = table.NewRow();
 			if (table.TableName == ComponentDataTable.TableName || table.TableName == ComponentMeltDataTable.TableName)
 			{
-				dataRow[num++] = item.ExperimentName;
-				dataRow[num++] = item.Name;
-				dataRow[num++] = (item.Excluded ? "Excluded" : string.Empty);
-				dataRow[num++] = item.WellSlot.Assay.Reporter;
-				rowData = ((table.TableName == ComponentDataTable.TableName) ? item.ComponentPcrData : item.ComponentPcrMeltData);
+				dataRow[column++] = item.ExperimentName;
+				dataRow[column++] = item.Name;
+				dataRow[column++] = item.Excluded ? "Excluded" : string.Empty;
+				dataRow[column++] = item.WellSlot.Assay.Reporter;
+				rowData = (table.TableName == ComponentDataTable.TableName) ? item.ComponentPcrData : item.ComponentPcrMeltData;
 				SaveMeltTemperatures(experimentName + table.TableName, rowData.Xticks);
 			}
 			else if (table.TableName == AmpPlotTable.TableName || table.TableName == MeltDerivTable.TableName || table.TableName == NormMeltTable.TableName || table.TableName == DiffMeltTable.TableName)
 			{
-				dataRow[num++] = item.ExperimentName;
-				dataRow[num++] = item.Name;
-				dataRow[num++] = (item.Excluded ? "Excluded" : string.Empty);
-				dataRow[num++] = item.WellSlot.Assay.Name;
+				dataRow[column++] = item.ExperimentName;
+				dataRow[column++] = item.Name;
+				dataRow[column++] = item.Excluded ? "Excluded" : string.Empty;
+				dataRow[column++] = item.WellSlot.Assay.Name;
 				if (table.TableName == AmpPlotTable.TableName)
 				{
 					rowData = item.AmplificationDeltaRnData;
@@ -1160,7 +1158,7 @@ namespace Eco.ExportViewModel
 			}
 			if (rowData != null && rowData.Fluorescences.Any())
 			{
-				cycleHeaderAdded = GetCycleValues(table, dataRow, cycleHeaderAdded, num, rowData, cycleOffset);
+				cycleHeaderAdded = GetCycleValues(table, dataRow, cycleHeaderAdded, column, rowData, cycleOffset);
 				if (!_columnsTable.ContainsKey(experimentName + table.TableName))
 				{
 					// Columns for this experiment and table are the four leading columns plus one
@@ -1173,15 +1171,15 @@ namespace Eco.ExportViewModel
 
 		private bool SetRawDataContent(string experimentName, DataTable table, bool cycleHeaderAdded, RawData rawData)
 		{
-			int num = 0;
+			int column = 0;
 			DataRow dataRow = table.NewRow();
-			dataRow[num++] = experimentName;
-			dataRow[num++] = rawData.Well.Name;
-			dataRow[num++] = (rawData.Well.Excluded ? "Excluded" : string.Empty);
-			dataRow[num++] = rawData.ChannelId;
+			dataRow[column++] = experimentName;
+			dataRow[column++] = rawData.Well.Name;
+			dataRow[column++] = rawData.Well.Excluded ? "Excluded" : string.Empty;
+			dataRow[column++] = rawData.ChannelId;
 			if (rawData.Fluorescences.Any())
 			{
-				cycleHeaderAdded = GetCycleRawData(table, dataRow, cycleHeaderAdded, num, rawData);
+				cycleHeaderAdded = GetCycleRawData(table, dataRow, cycleHeaderAdded, column, rawData);
 				if (!_columnsTable.ContainsKey(experimentName + table.TableName))
 				{
 					// Same rule as raw data: four fixed columns plus one per point, and the first
@@ -1194,16 +1192,16 @@ namespace Eco.ExportViewModel
 
 		private bool SetRawMeltDataContent(string experimentName, DataTable table, bool cycleHeaderAdded, RawData rawData)
 		{
-			int num = 0;
+			int column = 0;
 			DataRow dataRow = table.NewRow();
-			dataRow[num++] = experimentName;
-			dataRow[num++] = rawData.Well.Name;
-			dataRow[num++] = (rawData.Well.Excluded ? "Excluded" : string.Empty);
-			dataRow[num++] = rawData.ChannelId;
+			dataRow[column++] = experimentName;
+			dataRow[column++] = rawData.Well.Name;
+			dataRow[column++] = rawData.Well.Excluded ? "Excluded" : string.Empty;
+			dataRow[column++] = rawData.ChannelId;
 			SaveMeltTemperatures(experimentName + table.TableName, rawData.Xticks);
 			if (rawData.Fluorescences.Any())
 			{
-				cycleHeaderAdded = GetCycleRawData(table, dataRow, cycleHeaderAdded, num, rawData);
+				cycleHeaderAdded = GetCycleRawData(table, dataRow, cycleHeaderAdded, column, rawData);
 				if (!_columnsTable.ContainsKey(experimentName + table.TableName))
 				{
 					_columnsTable.Add(experimentName + table.TableName, rawData.Fluorescences.Count() + 4);
@@ -1216,25 +1214,25 @@ namespace Eco.ExportViewModel
 		{
 			for (int i = 1; i <= cycles; i++)
 			{
-				string text = "Cycle " + (cycleOffset + i);
+				string columnName = "Cycle " + (cycleOffset + i);
 				// Column names are shared across experiments and groups, so a repeated cycle
 				// number reuses the existing column instead of adding it twice.
-				if (!table.Columns.Contains(text))
+				if (!table.Columns.Contains(columnName))
 				{
-					table.Columns.Add(text, typeof(double));
+					table.Columns.Add(columnName, typeof(double));
 				}
 			}
 			if (table.TableName == NormMeltTable.TableName || table.TableName == DiffMeltTable.TableName)
 			{
-				int num = 0;
+				int column = 0;
 				DataRow dataRow = table.NewRow();
-				dataRow[num++] = experimentName;
+				dataRow[column++] = experimentName;
 				// Marker row: column 1 holds this fixed text, column 2 the cycle count and column
 				// 3 the offset. WriteHrmContent reads these back to write a sub-header, so the
 				// layout of the two methods must stay in step.
-				dataRow[num++] = "xx_NewColumn_xx";
-				dataRow[num++] = cycles.ToString();
-				dataRow[num] = cycleOffset.ToString();
+				dataRow[column++] = "xx_NewColumn_xx";
+				dataRow[column++] = cycles.ToString();
+				dataRow[column] = cycleOffset.ToString();
 				table.Rows.Add(dataRow);
 			}
 			// Highest cycle count seen across all tables; CheckForExcel2003MaxColumn compares
@@ -1364,49 +1362,49 @@ namespace Eco.ExportViewModel
 			}
 		}
 
-		private bool GetCycleValues(DataTable table, DataRow row, bool cycleHeaderAdded, int i, RowData rowData, int cycleOffset)
+		private bool GetCycleValues(DataTable table, DataRow row, bool cycleHeaderAdded, int firstColumn, RowData rowData, int cycleOffset)
 		{
-			int num = rowData.Fluorescences.Count();
+			int cycleCount = rowData.Fluorescences.Count();
 			double[] fluorescences = rowData.Fluorescences;
 			bool excluded = rowData.WellSlot.Well.Excluded;
 			if (!cycleHeaderAdded)
 			{
-				cycleHeaderAdded = AddCycleColumnHeader(table, row[0].ToString(), num, cycleOffset);
+				cycleHeaderAdded = AddCycleColumnHeader(table, row[0].ToString(), cycleCount, cycleOffset);
 			}
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < cycleCount; j++)
 			{
 				// Excluded wells keep their row, but every value is blank.
 				if (excluded)
 				{
-					row[j + i] = DBNull.Value;
+					row[j + firstColumn] = DBNull.Value;
 				}
 				else
 				{
-					row[j + i] = Math.Round(fluorescences[j], _decimalPlaces);
+					row[j + firstColumn] = Math.Round(fluorescences[j], _decimalPlaces);
 				}
 			}
 			table.Rows.Add(row);
 			return cycleHeaderAdded;
 		}
 
-		private bool GetCycleRawData(DataTable table, DataRow row, bool cycleHeaderAdded, int i, RawData rawData)
+		private bool GetCycleRawData(DataTable table, DataRow row, bool cycleHeaderAdded, int firstColumn, RawData rawData)
 		{
-			int num = rawData.Fluorescences.Count();
+			int cycleCount = rawData.Fluorescences.Count();
 			double[] fluorescences = rawData.Fluorescences;
 			bool excluded = rawData.Well.Excluded;
 			if (!cycleHeaderAdded)
 			{
-				cycleHeaderAdded = AddCycleColumnHeader(table, row[0].ToString(), num);
+				cycleHeaderAdded = AddCycleColumnHeader(table, row[0].ToString(), cycleCount);
 			}
-			for (int j = 0; j < num; j++)
+			for (int j = 0; j < cycleCount; j++)
 			{
 				if (excluded)
 				{
-					row[j + i] = DBNull.Value;
+					row[j + firstColumn] = DBNull.Value;
 				}
 				else
 				{
-					row[j + i] = Math.Round(fluorescences[j], _decimalPlaces);
+					row[j + firstColumn] = Math.Round(fluorescences[j], _decimalPlaces);
 				}
 			}
 			table.Rows.Add(row);
@@ -1417,8 +1415,8 @@ namespace Eco.ExportViewModel
 		{
 			// Column name and type both come from the Column enum, so headers and value types are
 			// defined in one place.
-			DataColumn column2 = new DataColumn(column.GetText(), EnumStringAttribute.GetType(column));
-			table.Columns.Add(column2);
+			DataColumn dataColumn = new DataColumn(column.GetText(), EnumStringAttribute.GetType(column));
+			table.Columns.Add(dataColumn);
 		}
 
 		private bool WriteEmptyWell(Well well, DataTable table, string experimentName)
@@ -1442,17 +1440,16 @@ namespace Eco.ExportViewModel
 			// below is always written.
 			if (_temperatureTable.ContainsKey(key))
 			{
-				double[] array = _temperatureTable[key];
-				if (array.Length != 0)
+				double[] temperatures = _temperatureTable[key];
+				if (temperatures.Length != 0)
 				{
 					stream.WriteLine("<Row>");
 					WriteCell(stream, "String", "Melt Temperatures");
 					WriteCell(stream, "String", string.Empty);
 					WriteCell(stream, "String", string.Empty);
-					double[] array2 = array;
-					foreach (double num in array2)
+					foreach (double temperature in temperatures)
 					{
-						WriteCell(stream, "Number", num.ToString());
+						WriteCell(stream, "Number", temperature.ToString());
 					}
 					stream.WriteLine("</Row>");
 				}
@@ -1541,13 +1538,13 @@ namespace Eco.ExportViewModel
 				{
 					if (SameMeltCycles())
 					{
-						_sortedExperiments = _study.AllExperiments.OrderBy((Experiment experiment) => experiment.Name);
+						_sortedExperiments = _study.AllExperiments.OrderBy(experiment => experiment.Name);
 					}
 					else
 					{
 						// When melt cycle counts differ, the experiment with the most melt cycles
 						// comes first. Otherwise experiments are sorted by name.
-						_sortedExperiments = _study.AllExperiments.OrderByDescending((Experiment experiment) => experiment.MeltCycleCount);
+						_sortedExperiments = _study.AllExperiments.OrderByDescending(experiment => experiment.MeltCycleCount);
 					}
 				}
 				return _sortedExperiments;
@@ -1559,19 +1556,19 @@ namespace Eco.ExportViewModel
 			// Reads the first experiment without a check, so the study must contain at least one
 			// experiment.
 			int meltCycles = _study.AllExperiments[0].MeltCycleCount;
-			return _study.AllExperiments.All((Experiment experiment) => experiment.MeltCycleCount == meltCycles);
+			return _study.AllExperiments.All(experiment => experiment.MeltCycleCount == meltCycles);
 		}
 
 		private void WriteHeaderColumns(StreamWriter stream, DataTable table, string experimentName)
 		{
 			if (table.Rows.Count > 0)
 			{
-				int num = GetColumnCount(table, experimentName);
+				int columnCount = GetColumnCount(table, experimentName);
 				// The experiment column is dropped from headers of per-experiment tables, matching
 				// WriteContent.
-				int num2 = (CanWriteExperimentIndividually(table) ? 1 : 0);
+				int firstColumn = CanWriteExperimentIndividually(table) ? 1 : 0;
 				stream.WriteLine("<Row ss:StyleID=\"1\">");
-				for (int i = num2; i < num; i++)
+				for (int i = firstColumn; i < columnCount; i++)
 				{
 					DataColumn dataColumn = table.Columns[i];
 					WriteCell(stream, dataColumn.ColumnName);
@@ -1594,7 +1591,7 @@ namespace Eco.ExportViewModel
 		private static void WriteCell(StreamWriter stream, string value)
 		{
 			stream.Write("<Cell>");
-			stream.Write($"<Data ss:Type=\"{"String"}\">");
+			stream.Write("<Data ss:Type=\"String\">");
 			stream.Write(System.Security.SecurityElement.Escape(value));
 			stream.Write("</Data>");
 			stream.WriteLine("</Cell>");
@@ -1604,7 +1601,7 @@ namespace Eco.ExportViewModel
 		{
 			// Per-experiment tables skip column 0 because the experiment name is written once as a
 			// bold title above.
-			int num = (CanWriteExperimentIndividually(table) ? 1 : 0);
+			int firstColumn = CanWriteExperimentIndividually(table) ? 1 : 0;
 			foreach (DataRow row in table.Rows)
 			{
 				// With an experiment name, only rows whose column 0 equals it are written. Column
@@ -1613,7 +1610,7 @@ namespace Eco.ExportViewModel
 				{
 					stream.WriteLine("<Row>");
 					int columnCount = GetColumnCount(table, experimentName);
-					for (int i = num; i < columnCount; i++)
+					for (int i = firstColumn; i < columnCount; i++)
 					{
 						DataColumn dataColumn = table.Columns[i];
 						stream.Write("<Cell>");
@@ -1649,9 +1646,9 @@ namespace Eco.ExportViewModel
 			// Starting at 1 skips column 0, because the experiment name already appears as the
 			// bold title row above.
 			int startIndex = 1;
-			int result = 0;
-			int result2 = 0;
-			bool flag = true;
+			int cycleCount = 0;
+			int cycleOffset = 0;
+			bool isFirstMarker = true;
 			foreach (DataRow row in table.Rows)
 			{
 				if (!string.IsNullOrEmpty(experimentName) && (string)row[0] != experimentName)
@@ -1664,34 +1661,34 @@ namespace Eco.ExportViewModel
 				{
 					// A marker whose count or offset does not parse as an integer ends the whole
 					// sheet. Every later row, from any experiment, is dropped.
-					if (!int.TryParse(row[2].ToString(), out result) || !int.TryParse(row[3].ToString(), out result2))
+					if (!int.TryParse(row[2].ToString(), out cycleCount) || !int.TryParse(row[3].ToString(), out cycleOffset))
 					{
 						break;
 					}
-					if (flag)
+					if (isFirstMarker)
 					{
-						flag = false;
+						isFirstMarker = false;
 					}
 					else
 					{
 						stream.WriteLine("<Row/>");
 					}
-					WriteHrmSubHeader(stream, startIndex, result, result2);
+					WriteHrmSubHeader(stream, startIndex, cycleCount, cycleOffset);
 				}
 				else
 				{
 					stream.WriteLine("<Row>");
-					int num = 1;
-					WriteCell(stream, row[num++].ToString());
-					WriteCell(stream, row[num++].ToString());
-					WriteCell(stream, row[num++].ToString());
+					int column = 1;
+					WriteCell(stream, row[column++].ToString());
+					WriteCell(stream, row[column++].ToString());
+					WriteCell(stream, row[column++].ToString());
 					// The count from the last marker sets how many values are read from each data
 					// row. Data rows must therefore follow their own marker.
-					for (int i = 1; i <= result; i++)
+					for (int i = 1; i <= cycleCount; i++)
 					{
 						stream.Write("<Cell>");
-						stream.Write($"<Data ss:Type=\"{"Number"}\">");
-						stream.Write(row[num++].ToString());
+						stream.Write("<Data ss:Type=\"Number\">");
+						stream.Write(row[column++].ToString());
 						stream.Write("</Data>");
 						stream.WriteLine("</Cell>");
 					}
@@ -1708,8 +1705,8 @@ namespace Eco.ExportViewModel
 			WriteCell(stream, "Assay Name");
 			for (int i = startIndex; i <= numCycles; i++)
 			{
-				string value = "Cycle " + (cycleOffset + i);
-				WriteCell(stream, value);
+				string columnName = "Cycle " + (cycleOffset + i);
+				WriteCell(stream, columnName);
 			}
 			stream.WriteLine("</Row>");
 		}
@@ -1733,12 +1730,12 @@ namespace Eco.ExportViewModel
 
 		private void WriteCell(StreamWriter stream, string dataType, string data, StyleType styleType = StyleType.None)
 		{
-			string text = "";
+			string styleAttribute = "";
 			if (styleType == StyleType.Bold)
 			{
-				text = " ss:StyleID=\"1\"";
+				styleAttribute = " ss:StyleID=\"1\"";
 			}
-			stream.Write("<Cell{0}>", text);
+			stream.Write("<Cell{0}>", styleAttribute);
 			stream.Write($"<Data ss:Type=\"{dataType}\">");
 			stream.Write(System.Security.SecurityElement.Escape(data));
 			stream.Write("</Data>");
@@ -1761,12 +1758,12 @@ namespace Eco.ExportViewModel
 
 		private string DataType(DataColumn column)
 		{
-			string text = "String";
+			string dataType = "String";
 			if (column.DataType == typeof(int) || column.DataType == typeof(double) || column.DataType == typeof(float) || column.DataType == typeof(long))
 			{
-				text = "Number";
+				dataType = "Number";
 			}
-			return text;
+			return dataType;
 		}
 
 		private void CheckForExcel2003MaxColumn(string filename, IDialogService dialogService)
@@ -1775,9 +1772,9 @@ namespace Eco.ExportViewModel
 			// service, which is dereferenced here.
 			if (IsExcel2003Exist && _highestColumnCount > 253)
 			{
-				string text = $"The number of columns exported for {filename} exceeds Microsoft Office Excel 2003 maximum column limit.  Only the the first 256 columns will be displayed.";
-				dialogService.ShowMessage(text, "Export Excel", DialogButton.OK, DialogImage.Error);
-				_log.Error(text);
+				string message = $"The number of columns exported for {filename} exceeds Microsoft Office Excel 2003 maximum column limit.  Only the the first 256 columns will be displayed.";
+				dialogService.ShowMessage(message, "Export Excel", DialogButton.OK, DialogImage.Error);
+				_log.Error(message);
 			}
 		}
 
@@ -1785,15 +1782,15 @@ namespace Eco.ExportViewModel
 		{
 			get
 			{
-				using (RegistryKey registryKey = Registry.ClassesRoot.OpenSubKey("Excel.Application"))
+				using (RegistryKey excelKey = Registry.ClassesRoot.OpenSubKey("Excel.Application"))
 				{
-					if (registryKey != null)
+					if (excelKey != null)
 					{
-						using (RegistryKey registryKey2 = registryKey.OpenSubKey("CurVer"))
+						using (RegistryKey curVerKey = excelKey.OpenSubKey("CurVer"))
 						{
 							// Compares the registry's current Excel version against one fixed
 							// ProgID. Any other or missing value counts as false.
-							if (registryKey2 != null && (string)registryKey2.GetValue("") == "Excel.Application.11")
+							if (curVerKey != null && (string)curVerKey.GetValue("") == "Excel.Application.11")
 							{
 								return true;
 							}
