@@ -629,7 +629,7 @@ namespace Eco.Model.Analysis
 
             // When the linear part ends ten or more cycles before the inflection point, the end is
             // moved to ten cycles before the inflection point.
-            if (tentativeLineStart <= sigmoidOffset - 10) // fit comes too quick on trailing amplification, push the threshold back a cycle or two grabbing less curvature data last
+            if (tentativeLineStart <= sigmoidOffset - NumCycles4NoAmp) // fit comes too quick on trailing amplification, push the threshold back a cycle or two grabbing less curvature data last
             {
                 tentativeLineStart = (int)sigmoidOffset - NumCycles4NoAmp;
             }

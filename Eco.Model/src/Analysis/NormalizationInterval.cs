@@ -122,9 +122,8 @@ namespace Eco.Model.Analysis
         {
             for (int i = startIndex; i > CycleRange; i--)
             {
-                // The divisor 20 matches CycleRange. The difference is taken over 20 points, so
-                // this is a per-point slope.
-                double result = (fluorescences[i] - fluorescences[i - CycleRange]) / 20; // (Y2-Y1)/(X2-X1)
+                // The difference is taken over CycleRange points, so this is a per-point slope.
+                double result = (fluorescences[i] - fluorescences[i - CycleRange]) / CycleRange; // (Y2-Y1)/(X2-X1)
                 if (result < 0)
                 {
                     return;
@@ -148,7 +147,7 @@ namespace Eco.Model.Analysis
             int cycleEnd = fluorescences.Length - CycleRange - 1;
             for (var cycle = startIndex; cycle < cycleEnd; cycle++)
             {
-                double postMeltSlop = (fluorescences[cycle] - fluorescences[cycle + CycleRange]) / 20; // (Y2-Y1)/(X2-X1)
+                double postMeltSlop = (fluorescences[cycle] - fluorescences[cycle + CycleRange]) / CycleRange; // (Y2-Y1)/(X2-X1)
                 if (postMeltSlop < 0)
                 {
                     return;
