@@ -61,11 +61,7 @@ namespace Eco.Model
 
             // The result is discarded here; LoadPlateLayout reads the stages again for the layout.
             GetThermalProfileStages();
-            var experiment = CreateExperimentSpecific(null);
-            if (experiment == null)
-            {
-                throw new Exception("Unsupported application or experiment type in " + filename);
-            }
+            var experiment = CreateExperimentSpecific(null, filename);
             LoadPlateLayout(experiment);
 
             //DefinedWellCount is 0 - plate is empty - created by one of the ECO and we save it with images only
@@ -153,11 +149,7 @@ namespace Eco.Model
                 throw new Exception("zd_OpenFile returns error code = " + _fileHandle);
             }
 
-            var experiment = CreateExperimentSpecific(rowIdentifier);
-            if (experiment == null)
-            {
-                throw new Exception("Unsupported application or experiment type in " + filename);
-            }
+            var experiment = CreateExperimentSpecific(rowIdentifier, filename);
             experiment.LoadSessionData(filename, _sessionData);
             LoadRunInfo(experiment);
             experiment.Description = GetDescription();
@@ -178,9 +170,9 @@ namespace Eco.Model
         /// <summary>
         /// Chooses the experiment subclass from the session's application and experiment type.
         /// Absolute quantification with any experiment type other than the two handled ones, or an
-        /// unhandled application type, gives null.
+        /// unhandled application type, throws.
         /// </summary>
-        private Experiment CreateExperimentSpecific(IRowIdentifier rowIdentifier)
+        private Experiment CreateExperimentSpecific(IRowIdentifier rowIdentifier, string filename)
         {
             Experiment experiment = null;
             // Reading the session also changes the experiment type and writes the session back
@@ -210,12 +202,14 @@ namespace Eco.Model
                     break;
             }
 
-            if (experiment != null)
+            if (experiment == null)
             {
-                // Back-reference so the experiment can call SendWellInfoToEco and related write
-                // methods on this importer.
-                experiment.EcodImporter = this;
+                throw new Exception("Unsupported application or experiment type in " + filename);
             }
+
+            // Back-reference so the experiment can call SendWellInfoToEco and related write
+            // methods on this importer.
+            experiment.EcodImporter = this;
 
             return experiment;
         }
