@@ -98,11 +98,6 @@ namespace EcoGraphLibrary
             return annotationIndex;
         }
 
-        public bool IsLogScale
-        {
-            get { return Pesgo.PeGrid.Configure.XAxisScaleControl == ScaleControl.Log; }
-        }
-
         /// <summary>
         /// Only X is tested, and both ends are exclusive, so a point exactly on a cursor is not
         /// within. dY is ignored.
