@@ -469,7 +469,7 @@ namespace Eco.Model
             {
                 ControlType.WildTypeRole,
                 ControlType.HeterozygousRole,
-                ControlType.WildTypeRole
+                ControlType.MutantRole
             };
         }
 

@@ -63,6 +63,8 @@ namespace Eco.Tests.Model
             Assert.Same(AssayRole.StandardRole, slot.AssayRole);
             Assert.Equal(100.0, slot.Quantity);
             Assert.Empty(experiment.PlateLayout.Wells[1].WellSlots);
+            // The run defines no control list, so the plate gets the three default control types.
+            Assert.Equal(new[] { ControlType.WildTypeRole, ControlType.HeterozygousRole, ControlType.MutantRole }, experiment.PlateLayout.ControlTypes);
 
             Assert.True(Experiment.LoadExperimentSubset(BlankRun).HasEmptyPlate);
         }
