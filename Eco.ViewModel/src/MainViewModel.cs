@@ -520,8 +520,8 @@ namespace Eco.ViewModel
             {
                 // With no study type, an empty StdCurveViewModel is assigned so WellTable still
                 // refers to a table. The analysis is cleared.
-                this.StdCurveViewModel = new StdCurveViewModel(null, new List<WellRow>());
                 this.RqViewModel = null;
+                this.StdCurveViewModel = new StdCurveViewModel(null, new List<WellRow>());
                 this.Study.Analysis = null;
             }
         }

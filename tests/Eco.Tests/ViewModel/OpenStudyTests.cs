@@ -41,5 +41,18 @@ namespace Eco.Tests.ViewModel
             Assert.Equal(new[] { "GAPDH", "IL6" }, Main.Study.AllExperiments[0].PlateLayout.Wells[3].WellSlots.Select(slot => slot.Assay.Name));
             Assert.Equal(3, Assert.IsAssignableFrom<IEnumerable<StandardCurveAnalysis>>(Main.Study.Analysis).Single(curve => curve.Setting.Name == "GAPDH").StandardCurve.Count);
         }
+
+        [Fact]
+        public void RemovingTheOnlyRunEmptiesTheStudyAndLeavesAnEmptyTable()
+        {
+            Open(TestStudies.StdCurve());
+
+            Main.StudyViewModel.RecreateViewModelWithoutTheseFiles(new List<string> { Main.Study.AllExperiments[0].Name });
+
+            Assert.True(Main.Study.IsEmpty);
+            Assert.Null(Main.Study.Analysis);
+            Assert.Same(Main.StdCurveViewModel, Main.WellTable);
+            Main.WellTable.ApplyFilter();
+        }
     }
 }
