@@ -33,11 +33,16 @@ namespace Eco.View.Converters
 		}
 
 		/// <summary>
-		/// Returns the export type named by the parameter regardless of value, so an unchecked
-		/// button also maps back to its type. An unknown name falls back to Export_Excel.
+		/// Returns the export type named by the parameter when the button is checked; an unchecked
+		/// button leaves the source as it is. An unknown name falls back to Export_Excel.
 		/// </summary>
 		public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
+			if (!true.Equals(value))
+			{
+				return Binding.DoNothing;
+			}
+
 			string selected = parameter.ToString().ToLower();
 
 			if (selected.Equals("Export_CSV".ToLower()))

@@ -113,8 +113,8 @@ namespace Eco.View.PlateLayoutDialogs
 
       int numPoints;
       double startQty, dilutionFactor;
-      // Any entry that fails to parse leaves the stored settings and quantities unchanged.
-      if(!int.TryParse(NumberOfPoints.Text, out numPoints) || !double.TryParse(StartingQuantity.Text, out startQty) || !double.TryParse(DilutionFactor.Text, out dilutionFactor))
+      // Any entry that fails to parse or is out of range leaves the stored settings and quantities unchanged.
+      if(!string.IsNullOrEmpty(ValidateNumberOfPoints(NumberOfPoints.Text, out numPoints)) || !string.IsNullOrEmpty(ValidateStartingQuantity(StartingQuantity.Text, out startQty)) || !string.IsNullOrEmpty(ValidateDilutionFactor(DilutionFactor.Text, out dilutionFactor)))
       {
         return;
       }
@@ -266,8 +266,10 @@ namespace Eco.View.PlateLayoutDialogs
         // LostFocus is detached while the item is removed so that validation does not run on a box
         // whose value has just been deleted.
         quantityTextBox.LostFocus -= QuantityValue_LostFocus;
-        SelectedAssay.Quantities.Remove((double)quantityTextBox.DataContext);
-        _mainViewModel.Study.RemoveQuantityFromWellSlots((double) quantityTextBox.DataContext);
+        // The value is read before the removal, which disconnects the row's data context.
+        var deletedQuantity = (double)quantityTextBox.DataContext;
+        SelectedAssay.Quantities.Remove(deletedQuantity);
+        _mainViewModel.Study.RemoveQuantityFromWellSlots(deletedQuantity);
         quantityTextBox.LostFocus += QuantityValue_LostFocus;
         EnableApplyQuantitiesButton(_mainViewModel);
         
