@@ -88,6 +88,38 @@ namespace Eco.Tests.Export
         }
 
         [Fact]
+        public void ExcelExportOfTwoHrmRunsWithTheSameWellsWritesEveryMeltCurveWithInvariantNumbers()
+        {
+            Open(TestStudies.Hrm(2));
+            var options = Options(EnumExportType.Export_Excel, _folder);
+            options.IncludeNormMeltData = true;
+
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                new ExportViewModel.ExportViewModel(Main).Export(options);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+
+            var document = new XmlDocument();
+            document.Load(Path.Combine(_folder, "Export.xml"));
+            var names = new XmlNamespaceManager(document.NameTable);
+            names.AddNamespace("ss", SpreadsheetNamespace);
+            // Each run's section of the sheet has its four wells, all with the same melt points.
+            var sheet = document.SelectSingleNode("/ss:Workbook/ss:Worksheet[@ss:Name='Normalized Melt Data']", names);
+            var wells = sheet.SelectNodes("ss:Table/ss:Row[ss:Cell[1]/ss:Data[starts-with(., 'A')]]", names).Cast<XmlElement>().ToList();
+            Assert.Equal(new[] { "A1", "A2", "A3", "A4", "A1", "A2", "A3", "A4" }, wells.Select(row => row.FirstChild.InnerText));
+            var points = wells.Select(row => row.SelectNodes("ss:Cell/ss:Data[@ss:Type='Number']", names).Count).Distinct();
+            Assert.True(Assert.Single(points) > 100);
+            var numbers = document.SelectNodes("//ss:Data[@ss:Type='Number']", names).Cast<XmlElement>().Select(data => data.InnerText).ToList();
+            Assert.All(numbers, number => double.Parse(number, NumberStyles.Float, CultureInfo.InvariantCulture));
+        }
+
+        [Fact]
         public void CsvAndTsvExportsWriteTheChosenTablesSplitByTheirDelimiter()
         {
             Open(TestStudies.StdCurve());

@@ -46,27 +46,31 @@ namespace Eco.Tests.ViewModel
 
         /// <summary>
         /// HRM: assay HRM1 in A1-A4 (unknowns, sample S1), melting at 80 °C in A1/A2 and 82 °C in A3/A4 (melt from 70 to 90 °C by 0.1 °C);
-        /// control types Wild (WT) and Mutant (MU).
+        /// control types Wild (WT) and Mutant (MU). Further plates (Plate2, ...) repeat the first.
         /// </summary>
-        public static StudyFile Hrm()
+        public static StudyFile Hrm(int plates = 1)
         {
             var file = new StudyFile("HrmExperiment", 30, true, application: enumApplicationOptions.enumMeltCurves);
             file.Add("  <controlType id=\"Wild\" abbrev=\"WT\" color=\"ff00ff00\" />")
                 .Add("  <controlType id=\"Mutant\" abbrev=\"MU\" color=\"ffff0000\" />")
                 .Sample("S1")
                 .Target("HRM1", "FAM", extra: "preMeltStart=\"71\" preMeltEnd=\"72\" postMeltStart=\"88\" postMeltEnd=\"89\"");
-            var run = file.Run("Plate");
             var temperatures = Enumerable.Range(0, 201).Select(step => 70.0 + step / 10.0).ToArray();
             var tms = new[] { 80.0, 80.2, 82.0, 82.2 };
-            for (var well = 0; well < tms.Length; well++)
+            for (var plate = 1; plate <= plates; plate++)
             {
-                file.Well("Plate", well, "S1", "Unknown", "HRM1");
-                var amplification = file.Amplification(15);
-                run.AddAmplification(well, enumReporter.FAM, amplification);
-                run.AddCurve(well, enumResultType.Raw, enumReporter.FAM, amplification);
-                var melt = temperatures.Select(t => 0.1 + 1.0 / (1.0 + Math.Exp(2 * (t - tms[well])))).ToArray();
-                run.AddMelt(well, enumReporter.FAM, temperatures, melt);
-                run.AddCurve(well, enumResultType.MeltCurveRaw, enumReporter.FAM, melt, temperatures);
+                var name = plate == 1 ? "Plate" : "Plate" + plate;
+                var run = file.Run(name);
+                for (var well = 0; well < tms.Length; well++)
+                {
+                    file.Well(name, well, "S1", "Unknown", "HRM1");
+                    var amplification = file.Amplification(15);
+                    run.AddAmplification(well, enumReporter.FAM, amplification);
+                    run.AddCurve(well, enumResultType.Raw, enumReporter.FAM, amplification);
+                    var melt = temperatures.Select(t => 0.1 + 1.0 / (1.0 + Math.Exp(2 * (t - tms[well])))).ToArray();
+                    run.AddMelt(well, enumReporter.FAM, temperatures, melt);
+                    run.AddCurve(well, enumResultType.MeltCurveRaw, enumReporter.FAM, melt, temperatures);
+                }
             }
             return file;
         }

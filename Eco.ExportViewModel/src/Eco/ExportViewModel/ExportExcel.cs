@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Eco.Common;
@@ -24,7 +25,7 @@ namespace Eco.ExportViewModel
 		}
 
 		/// <summary>
-		/// Well rows sharing a fluorescence count, keyed by well name.
+		/// Well rows sharing a fluorescence count, keyed by experiment name and well name.
 		/// </summary>
 		private class WellRowCollection : SortedDictionary<string, WellRowData>
 		{
@@ -59,7 +60,7 @@ namespace Eco.ExportViewModel
 			{
 				get
 				{
-					return WellRow.Name;
+					return WellRow.ExperimentName + "\t" + WellRow.Name;
 				}
 			}
 
@@ -331,8 +332,8 @@ namespace Eco.ExportViewModel
 				{
 					stream.WriteLine("<Row>");
 					WriteCell(stream, "String", assay.Name);
-					WriteCell(stream, "Number", assay.PcrEfficiency.GetValueOrDefault().ToString());
-					WriteCell(stream, "Number", assay.EfficiencyError.GetValueOrDefault().ToString());
+					WriteCell(stream, "Number", assay.PcrEfficiency.GetValueOrDefault().ToString(CultureInfo.InvariantCulture));
+					WriteCell(stream, "Number", assay.EfficiencyError.GetValueOrDefault().ToString(CultureInfo.InvariantCulture));
 					stream.WriteLine("</Row>");
 				}
 				stream.WriteLine("<Row/>");
@@ -954,11 +955,18 @@ namespace Eco.ExportViewModel
 			// This keeps the widest group's cycle columns at the front of the table.
 			foreach (KeyValuePair<int, WellRowCollection> cycleGroup in sortedCycles.Reverse())
 			{
-				// The header flag is reset for each group. Each group therefore adds its own
-				// marker row and any cycle columns it needs.
+				// The header flag is reset for each group and each experiment in it. Each
+				// therefore adds its own marker row, which its experiment's sheet reads, and any
+				// cycle columns it needs.
 				bool cycleHeaderAdded = false;
+				string experimentName = null;
 				foreach (KeyValuePair<string, WellRowData> wellEntry in cycleGroup.Value)
 				{
+					if (wellEntry.Value.WellRow.ExperimentName != experimentName)
+					{
+						experimentName = wellEntry.Value.WellRow.ExperimentName;
+						cycleHeaderAdded = false;
+					}
 					SetDataContentBySortedCycle(table, wellEntry.Value, ref cycleHeaderAdded);
 				}
 			}
@@ -1031,9 +1039,8 @@ namespace Eco.ExportViewModel
 						cycleGroup = new WellRowCollection(wellRowData.NumFluorescences);
 						sortedCycles.Add(wellRowData.NumFluorescences, cycleGroup);
 					}
-					// Rows within a group are ordered by well name. SortedDictionary.Add throws on
-					// a duplicate key, so two rows with the same name and the same point count
-					// cannot share a group.
+					// Rows within a group are ordered by experiment name, then by well name, so
+					// the same well of two experiments gets two rows.
 					cycleGroup.Add(wellRowData.SortableKey, wellRowData);
 				}
 			}
@@ -1449,7 +1456,7 @@ namespace Eco.ExportViewModel
 					WriteCell(stream, "String", string.Empty);
 					foreach (double temperature in temperatures)
 					{
-						WriteCell(stream, "Number", temperature.ToString());
+						WriteCell(stream, "Number", temperature.ToString(CultureInfo.InvariantCulture));
 					}
 					stream.WriteLine("</Row>");
 				}
@@ -1631,7 +1638,7 @@ namespace Eco.ExportViewModel
 							// The cell type comes from the column type. Values typed as object,
 							// such as the formatted results, are written as strings.
 							stream.Write($"<Data ss:Type=\"{DataType(dataColumn)}\">");
-							stream.Write(System.Security.SecurityElement.Escape(row[dataColumn].ToString()));
+							stream.Write(System.Security.SecurityElement.Escape(DataType(dataColumn) == "Number" ? Convert.ToString(row[dataColumn], CultureInfo.InvariantCulture) : row[dataColumn].ToString()));
 						}
 						stream.Write("</Data>");
 						stream.WriteLine("</Cell>");
@@ -1688,7 +1695,7 @@ namespace Eco.ExportViewModel
 					{
 						stream.Write("<Cell>");
 						stream.Write("<Data ss:Type=\"Number\">");
-						stream.Write(row[column++].ToString());
+						stream.Write(Convert.ToString(row[column++], CultureInfo.InvariantCulture));
 						stream.Write("</Data>");
 						stream.WriteLine("</Cell>");
 					}
@@ -1752,7 +1759,7 @@ namespace Eco.ExportViewModel
 			}
 			else
 			{
-				WriteCell(stream, "Number", value.ToString());
+				WriteCell(stream, "Number", value.ToString(CultureInfo.InvariantCulture));
 			}
 		}
 
