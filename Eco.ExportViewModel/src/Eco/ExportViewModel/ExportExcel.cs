@@ -1637,8 +1637,9 @@ namespace Eco.ExportViewModel
 						{
 							// The cell type comes from the column type. Values typed as object,
 							// such as the formatted results, are written as strings.
-							stream.Write($"<Data ss:Type=\"{DataType(dataColumn)}\">");
-							stream.Write(System.Security.SecurityElement.Escape(DataType(dataColumn) == "Number" ? Convert.ToString(row[dataColumn], CultureInfo.InvariantCulture) : row[dataColumn].ToString()));
+							string dataType = DataType(dataColumn);
+							stream.Write($"<Data ss:Type=\"{dataType}\">");
+							stream.Write(System.Security.SecurityElement.Escape(dataType == "Number" ? Convert.ToString(row[dataColumn], CultureInfo.InvariantCulture) : row[dataColumn].ToString()));
 						}
 						stream.Write("</Data>");
 						stream.WriteLine("</Cell>");
